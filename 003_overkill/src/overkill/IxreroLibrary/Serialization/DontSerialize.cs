@@ -1,0 +1,8 @@
+using System;
+
+namespace Ixrero.Serialization
+{
+    public class DontSerializeAttribute : Attribute
+    {
+    }
+}

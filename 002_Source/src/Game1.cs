@@ -297,7 +297,7 @@ namespace GardaRix
         public bool controllerDisconnected = false;
         private Pause m_pause;
         private bool goToNext;
-        public System.Random random = new Random();
+        public System.Random random = new System.Random();
 
         [Serializable()]
         public struct ReplayData
@@ -441,6 +441,7 @@ namespace GardaRix
             graphics = new GraphicsDeviceManager(this);
             graphics.PreferredBackBufferWidth = 1280;
             graphics.PreferredBackBufferHeight = 720;
+            graphics.PreferredDepthStencilFormat = DepthFormat.Depth24Stencil8;
 
             Content.RootDirectory = "Content";
 
@@ -564,7 +565,7 @@ namespace GardaRix
 
             m_pause = new Pause(spriteBatch, this);
             
-            SwfSharp.SwfTemplate t = SwfSharp.SwfTemplate.LoadSwf(System.IO.Path.Combine(Content.RootDirectory, "Flash\\Ixrero_Logo_Animate_HBF.swf"));
+            SwfSharp.SwfTemplate t = SwfSharp.SwfTemplate.LoadSwf(System.IO.Path.Combine(Content.RootDirectory, "Flash/Ixrero_Logo_Animate_HBF.swf"));
 
             swfMovies = t.Create(renderer);
         }
@@ -2680,6 +2681,8 @@ namespace GardaRix
             m_background = new StarField(this, data.background);
             m_background.SetPosition(new Vector3(0, cameraPosition.Y, -100));
             this.Components.Add(m_background);
+            m_grid = new Grid(this);
+            this.Components.Add(m_grid);
             /* Set up HUD */
             if (m_hud == null)
             {

@@ -123,7 +123,7 @@ namespace GardaRix
         protected override void LoadContent()
         {
             m_batch = new SpriteBatch(GraphicsDevice);
-            string fileName = System.IO.Path.Combine(Game.Content.RootDirectory, @"Menu\menu.xml");
+            string fileName = System.IO.Path.Combine(Game.Content.RootDirectory, "Menu/menu.xml");
             LoadXMLData(fileName);
         }
 
@@ -161,7 +161,7 @@ namespace GardaRix
             XmlDocument doc = new XmlDocument();
             try
             {
-                StreamReader stream = File.OpenText(name);
+                StreamReader stream = File.OpenText(name.Replace('\\', '/'));
                 string file = stream.ReadToEnd();
                 doc.LoadXml(file);
 
@@ -263,7 +263,7 @@ namespace GardaRix
                 }
             }
 
-            string fileName = System.IO.Path.Combine(Game.Content.RootDirectory, @"Menu\" + m_levelData[level].Location);
+            string fileName = System.IO.Path.Combine(Game.Content.RootDirectory, "Menu/" + m_levelData[level].Location);
             XmlDocument doc = new XmlDocument();
 
             doc.Load(fileName);

@@ -44,7 +44,7 @@ namespace GardaRix
 
         public override void Update(GameTime gameTime)
         {
-            m_rotation.Y += (float)(gameTime.ElapsedGameTime.TotalSeconds / 120.0 * 2.0 * Math.PI);
+            m_rot.Y += (float)(gameTime.ElapsedGameTime.TotalSeconds / 120.0 * 2.0 * Math.PI);
 
             UpdateInput(gameTime);
             base.Update(gameTime);
@@ -71,8 +71,7 @@ namespace GardaRix
             DrawUtils.FuckingRenderState renderState = new DrawUtils.FuckingRenderState();
             DrawUtils.CopyRenderState(renderState, device.RenderState);
 
-            device.SamplerStates[ 0 ].AddressU = TextureAddressMode.Wrap;
-            device.SamplerStates[ 0 ].AddressV = TextureAddressMode.Wrap;
+            device.SamplerStates[ 0 ] = SamplerState.LinearWrap;
 
             
             //draw cylinder..bad coding for more starfield efect
@@ -83,7 +82,7 @@ namespace GardaRix
             {
                 foreach (BasicEffect effect in mesh.Effects)
                 {
-                    effect.World = Matrix.CreateRotationZ(m_rotation.Y) * modelTransforms1[ mesh.ParentBone.Index ]
+                    effect.World = Matrix.CreateRotationZ(m_rot.Y) * modelTransforms1[ mesh.ParentBone.Index ]
                         * Matrix.CreateScale(m_scale) * Matrix.CreateTranslation(m_position);
 
                     effect.View = Matrix.CreateLookAt(((Game1)Game).cameraPosition, new Vector3(((Game1)Game).cameraPosition.X, ((Game1)Game).cameraPosition.Y, 0.0f), Vector3.Up);
@@ -100,8 +99,7 @@ namespace GardaRix
             device.RenderState.SourceBlend = Blend.SourceAlpha;
             device.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
 
-            device.SamplerStates[ 0 ].AddressU = TextureAddressMode.Wrap;
-            device.SamplerStates[ 0 ].AddressV = TextureAddressMode.Wrap;
+            device.SamplerStates[ 0 ] = SamplerState.LinearWrap;
 
             Matrix[ ] modelTransforms2 = new Matrix[ m_model.Bones.Count ];
             m_model.CopyAbsoluteBoneTransformsTo(modelTransforms2);
@@ -110,7 +108,7 @@ namespace GardaRix
             {
                 foreach (BasicEffect effect in mesh.Effects)
                 {
-                    effect.World = modelTransforms2[ mesh.ParentBone.Index ] * Matrix.CreateScale(m_scale) * Matrix.CreateRotationZ(m_rotation.Z)
+                    effect.World = modelTransforms2[ mesh.ParentBone.Index ] * Matrix.CreateScale(m_scale) * Matrix.CreateRotationZ(m_rot.Z)
                         * Matrix.CreateTranslation(m_position);
 
                     effect.View = Matrix.CreateLookAt(((Game1)Game).cameraPosition, new Vector3(((Game1)Game).cameraPosition.X, ((Game1)Game).cameraPosition.Y, 0.0f), Vector3.Up);
@@ -133,7 +131,7 @@ namespace GardaRix
                             foreach (BasicEffect effect in mesh.Effects)
                             {
                                 effect.World = modelTransforms[ mesh.ParentBone.Index ] * Matrix.CreateScale(nebulasScale[ curNeb ])
-                                    * Matrix.CreateRotationZ(m_rotation.Z) * Matrix.CreateTranslation(nebulasPos[ curNeb ]);
+                                    * Matrix.CreateRotationZ(m_rot.Z) * Matrix.CreateTranslation(nebulasPos[ curNeb ]);
 
                                 effect.View = Matrix.CreateLookAt(((Game1)Game).cameraPosition, new Vector3(((Game1)Game).cameraPosition.X, ((Game1)Game).cameraPosition.Y, 0.0f), Vector3.Up);
                                 effect.Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45.0f), ((Game1)Game).aspectRatio, 1.0f, 10000.0f);

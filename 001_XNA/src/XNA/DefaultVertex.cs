@@ -6,7 +6,7 @@ namespace SwfSharp.XNA
     /// <summary>
     /// The default vertex.
     /// </summary>
-    internal struct DefaultVertex
+    internal struct DefaultVertex : IVertexType
     {
         /// <summary>
         /// The size.
@@ -34,7 +34,7 @@ namespace SwfSharp.XNA
         /// </param>
         public DefaultVertex(Vector3 Position, Vector3 Offset)
         {
-            this.pos = Position;
+            this.pos = Position + Offset;
             this.offset = Offset;
         }
 
@@ -45,18 +45,27 @@ namespace SwfSharp.XNA
             {
                 new VertexElement(
                                   0,
-                                  0,
                                   VertexElementFormat.Vector3,
-                                  VertexElementMethod.Default,
                                   VertexElementUsage.Position,
                                   0),
                 new VertexElement(
-                                  0,
                                   12,
                                   VertexElementFormat.Vector3,
-                                  VertexElementMethod.Default,
                                   VertexElementUsage.TextureCoordinate,
                                   0),
             };
+
+        /// <summary>
+        /// The vertex declaration made from the elements.
+        /// </summary>
+        private static readonly VertexDeclaration declaration = new VertexDeclaration(elements);
+
+        VertexDeclaration IVertexType.VertexDeclaration
+        {
+            get
+            {
+                return declaration;
+            }
+        }
     }
 }

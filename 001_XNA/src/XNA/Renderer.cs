@@ -66,10 +66,10 @@ namespace SwfSharp.XNA
         {
             this.owner = game;
 
-            this.m_effect = new SwfRendererEffect(this.Device, CompiledShaderCode.DefaultCode, CompilerOptions.None, null);
+            this.m_effect = new SwfRendererEffect(this.Device);
 
-            this.m_screenQuad_vbuff = new VertexBuffer(this.Device, 96, BufferUsage.WriteOnly);
-            this.m_screenQuad_vdecl = new VertexDeclaration(this.Device, DefaultVertex.elements);
+            this.m_screenQuad_vbuff = new VertexBuffer(this.Device, typeof(DefaultVertex), 4, BufferUsage.WriteOnly);
+            this.m_screenQuad_vdecl = new VertexDeclaration(DefaultVertex.elements);
 
             this.m_screenQuad_vbuff.SetData(
                 new[]
@@ -208,8 +208,7 @@ namespace SwfSharp.XNA
             this.m_effect.CurrentTechnique.Passes[0].Begin();
 
             this.Device.VertexDeclaration = new VertexDeclaration(
-                this.Device,
-                new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0));
+                new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0));
 
             this.Device.DrawUserPrimitives(PrimitiveType.TriangleStrip, fullScreenRect, 0, 2);
 

@@ -46,7 +46,7 @@ namespace SwfSharp.XNA
             {
                 this.m_renderer = renderer;
 
-                this.m_vdecl = new VertexDeclaration(this.Device, DefaultVertex.elements);
+                this.m_vdecl = new VertexDeclaration(DefaultVertex.elements);
                 this.m_vbuff = new VertexBuffer(this.Device, typeof(DefaultVertex), verts.Length, BufferUsage.WriteOnly);
 
                 this.m_vbuff.SetData(verts);

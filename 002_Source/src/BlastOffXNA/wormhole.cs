@@ -98,7 +98,7 @@ namespace GardaRix
 				float elapsed = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
 				if (((Game1)Game).speedUp)
 					elapsed *= 4;
-				b.Z += elapsed * MathHelper.ToRadians(0.05f);
+				m_rot.Z += elapsed * MathHelper.ToRadians(0.05f);
 			}
 
 
@@ -130,8 +130,7 @@ namespace GardaRix
 			device.RenderState.SourceBlend = Blend.BlendFactor;
 			device.RenderState.DestinationBlend = Blend.InverseBlendFactor;
 
-			device.SamplerStates[0].AddressU = TextureAddressMode.Wrap;
-			device.SamplerStates[0].AddressV = TextureAddressMode.Wrap;
+			device.SamplerStates[0] = SamplerState.LinearWrap;
 
 			#if WINDOWS_PHONE
 			    drawModel = true;
@@ -148,7 +147,7 @@ namespace GardaRix
 					{
 						effect.EnableDefaultLighting();
 
-						effect.World = transforms[mesh.ParentBone.Index] * Matrix.CreateScale(c) * Matrix.CreateRotationZ(-b.Z) * Matrix.CreateTranslation(m_position);
+						effect.World = transforms[mesh.ParentBone.Index] * Matrix.CreateScale(m_scale) * Matrix.CreateRotationZ(-m_rot.Z) * Matrix.CreateTranslation(m_position);
 						effect.View = Matrix.CreateLookAt(((Game1)Game).cameraPosition, new Vector3(
 							((Game1)Game).cameraPosition.X, ((Game1)Game).cameraPosition.Y, 0), Vector3.Up);
 						effect.Projection = Matrix.CreatePerspectiveFieldOfView(
@@ -170,7 +169,7 @@ namespace GardaRix
 				{
 					effect.EnableDefaultLighting();
 
-					effect.World = transforms2[mesh.ParentBone.Index] * Matrix.CreateScale(c) * Matrix.CreateRotationZ(b.Z) * Matrix.CreateTranslation(m_position);
+					effect.World = transforms2[mesh.ParentBone.Index] * Matrix.CreateScale(m_scale) * Matrix.CreateRotationZ(m_rot.Z) * Matrix.CreateTranslation(m_position);
 					effect.View = Matrix.CreateLookAt(((Game1)Game).cameraPosition, new Vector3(
 						((Game1)Game).cameraPosition.X, ((Game1)Game).cameraPosition.Y, 0), Vector3.Up);
 					effect.Projection = Matrix.CreatePerspectiveFieldOfView(

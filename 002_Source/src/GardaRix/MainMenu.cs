@@ -70,7 +70,7 @@ namespace GardaRix
         //Stores menu difficulty selection
         protected int m_limit = -1;
         //Stores the completed info for a difficulty selection
-        protected uint m_complete;
+        protected int m_complete;
 
         protected float m_timer;
         KeyboardState previous_kbState, kbState;

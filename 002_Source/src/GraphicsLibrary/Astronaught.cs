@@ -32,7 +32,7 @@ namespace GardaRix
 
             m_position = data.position;
             m_center = m_position;
-            rotation = new Vector3(0.0f, (float)(((Game1)Game).random.NextDouble() * Math.PI * 200.0), (float)(((Game1)Game).random.NextDouble() * Math.PI * 200.0));
+            m_rot = new Vector3(0.0f, (float)(((Game1)Game).random.NextDouble() * Math.PI * 200.0), (float)(((Game1)Game).random.NextDouble() * Math.PI * 200.0));
             m_model_name = data.modelName;
             m_rotationOffset = data.rotationOffset;
             m_rotationRadius = data.rotationRadius;
@@ -68,8 +68,8 @@ namespace GardaRix
             elapsedTimeInSec = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
             if (((Game1)Game).speedUp)
                 elapsedTimeInSec *= 4;
-            rotation.Y += (float)(elapsedTimeInSec)*MathHelper.ToRadians(.01f);
-            rotation.Z += (float)(elapsedTimeInSec)*MathHelper.ToRadians(.02f);
+            m_rot.Y += (float)(elapsedTimeInSec)*MathHelper.ToRadians(.01f);
+            m_rot.Z += (float)(elapsedTimeInSec)*MathHelper.ToRadians(.02f);
 
             base.Update(gameTime);
         }
@@ -90,7 +90,7 @@ namespace GardaRix
                 {
                     effect.EnableDefaultLighting();
                     effect.World = transforms[mesh.ParentBone.Index] * Matrix.CreateScale(m_scale) *
-                        Matrix.CreateRotationZ(rotation.Z) * Matrix.CreateRotationY(rotation.Y) * Matrix.CreateTranslation(m_position);
+                        Matrix.CreateRotationZ(m_rot.Z) * Matrix.CreateRotationY(m_rot.Y) * Matrix.CreateTranslation(m_position);
                     effect.View = Matrix.CreateLookAt(((Game1)Game).cameraPosition,
                         new Vector3(((Game1)Game).cameraPosition.X, ((Game1)Game).cameraPosition.Y, 0),
                         Vector3.Up

@@ -15,7 +15,7 @@ namespace GardaRix
 
         static public string SERVER_SCORE_LIST_PATH = "S:\\GravitySpaceGame\\HighScore.xml";
         static public string SERVER_SCORE_LIST_PATH_BACKUP = "S:\\GravitySpaceGame\\HighScore2.xml";
-        static public string SERVER_SCORE_LIST_PATH_LOCAL = "Content\\HighScore.xml";
+        static public string SERVER_SCORE_LIST_PATH_LOCAL = "Content/HighScore.xml";
 
         Texture2D SpriteTexture;
         Rectangle TitleSafe;

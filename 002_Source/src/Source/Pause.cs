@@ -127,7 +127,7 @@ namespace GardaRix
             
             // draw the pause backing image
             Rectangle backRectangle = new Rectangle(0, 0, m_game.GraphicsDevice.PresentationParameters.BackBufferWidth, m_game.GraphicsDevice.PresentationParameters.BackBufferHeight);
-            m_batch.Draw(m_backing, backRectangle, null, new Color(255, 255, 255, 204)); 
+            m_batch.Draw(m_backing, backRectangle, null, Color.White * 0.8f); 
 
 
             int y = START_POS_Y;

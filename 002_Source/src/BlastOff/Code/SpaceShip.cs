@@ -178,7 +178,7 @@ namespace GardaRix
             SetupData();
 
             //set a random start position for the star spawn when we play
-            Random number = new Random();
+            System.Random number = new System.Random();
             m_shootTimer =(float)(MINSHOOTTIME + number.NextDouble() * MAXSHOOTTIME);
 
 
@@ -263,7 +263,7 @@ namespace GardaRix
             if (m_shootTimer < 0)
             {
                 // start a new shooting star
-                Random number = new Random();
+                System.Random number = new System.Random();
                 ShootingStarData submission = new ShootingStarData();
                 m_shootTimer = (float)(MINSHOOTTIME + number.NextDouble() * MAXSHOOTTIME);
                 submission.m_shootLifeTimer = (float)(MINSHOOTLIFETIME + number.NextDouble() * (MAXSHOOTLIFETIME - MINSHOOTLIFETIME));

@@ -148,7 +148,7 @@ namespace GardaRix
                 Rectangle previous_launch_dest = new Rectangle((int)(TitleSafe.Width * 0.6565), (int)(TitleSafe.Height * 0.9255), (int)(TitleSafe.Width * 0.2325 * old_power), (int)(TitleSafe.Height * 0.03));
                 Rectangle previous_source_destination = new Rectangle(0, 0, (int)(FuelTexture.Width * old_power), FuelTexture.Height);
 
-                spriteBatch.Draw(PreviousLaunchTexture, previous_launch_dest, previous_source_destination, new Color(1f, 1f, 1f, 0.1f));
+                spriteBatch.Draw(PreviousLaunchTexture, previous_launch_dest, previous_source_destination, Color.White * 0.1f);
                 
                 Rectangle dest2 = new Rectangle((int)(TitleSafe.Width * 0.6565), (int)(TitleSafe.Height * 0.9255), (int)(TitleSafe.Width * 0.2325 * Percent), (int)(TitleSafe.Height * 0.03));
                 Rectangle sourceRectangle2 = new Rectangle(0, 0, (int)(FuelTexture.Width * Percent), FuelTexture.Height);

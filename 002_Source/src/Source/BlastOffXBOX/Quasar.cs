@@ -43,7 +43,7 @@ namespace GardaRix
                 {
                     currenteffect.EnableDefaultLighting();
 
-                    currenteffect.World = transforms[mesh.ParentBone.Index] * Matrix.CreateScale(m_scale) * Matrix.CreateRotationZ(m_rotation.Y) * Matrix.CreateTranslation(m_position);
+                    currenteffect.World = transforms[mesh.ParentBone.Index] * Matrix.CreateScale(m_scale) * Matrix.CreateRotationZ(m_rot.Y) * Matrix.CreateTranslation(m_position);
                     currenteffect.View = Matrix.CreateLookAt(((Game1)Game).cameraPosition, new Vector3(((Game1)Game).cameraPosition.X, ((Game1)Game).cameraPosition.Y, 0f), Vector3.Up);
                     currenteffect.Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45.0f), ((Game1)Game).aspectRatio, 1.0f, 10000.0f);
                 }
@@ -57,7 +57,7 @@ namespace GardaRix
 
             Vector3 facingForce = new Vector3(0f, 1f, 0f);
 
-            Matrix RotMat = Matrix.CreateTranslation(facingForce) * Matrix.CreateRotationZ(m_rotation.Y);
+            Matrix RotMat = Matrix.CreateTranslation(facingForce) * Matrix.CreateRotationZ(m_rot.Y);
             facingForce = RotMat.Translation;
             facingForce.Normalize();
 
@@ -83,7 +83,7 @@ namespace GardaRix
 
             Vector3 facingForce = new Vector3(0f, 1f, 0f);
 
-            Matrix RotMat = Matrix.CreateTranslation(facingForce) * Matrix.CreateRotationZ(m_rotation.Y);
+            Matrix RotMat = Matrix.CreateTranslation(facingForce) * Matrix.CreateRotationZ(m_rot.Y);
             facingForce = RotMat.Translation;
             facingForce.Normalize();
 

@@ -49,7 +49,7 @@ namespace GardaRix
         {
             spriteBatch = new SpriteBatch(GraphicsDevice);
 
-            string path = System.IO.Path.Combine(Game.Content.RootDirectory, @"Menu\tutorial.xml");
+            string path = System.IO.Path.Combine(Game.Content.RootDirectory, "Menu/tutorial.xml");
             if (System.IO.File.Exists(path) == false)
             {
                 return;
@@ -125,7 +125,7 @@ namespace GardaRix
 
                 Vector2 position = new Vector2(TitleSafe.Right, TitleSafe.Bottom);
                 Rectangle dest = new Rectangle((int)(position.X - (m_texture.Width)), (int)(position.Y - (m_texture.Height)), m_texture.Width, m_texture.Height);
-                spriteBatch.Draw(m_texture, dest, null, new Microsoft.Xna.Framework.Graphics.Color(1.0f, 1.0f, 1.0f, alpha));
+                spriteBatch.Draw(m_texture, dest, null, Color.White * alpha);
             }
 
             alpha = 0;
@@ -149,7 +149,7 @@ namespace GardaRix
             SpriteFont FontChild = base.Game.Content.Load<SpriteFont>("EarsBoldITCBig");
 
             Vector2 nameSize = FontChild.MeasureString(((Game1)Game).m_currentLevelNameMenu);
-            spriteBatch.DrawString(FontChild, ((Game1)Game).m_currentLevelNameMenu, new Vector2(TitleSafe.Left + TitleSafe.Width * 0.5f - nameSize.X / 2, TitleSafe.Top + TitleSafe.Height * 0.5f), new Color((byte)255, (byte)255, (byte)255, (byte)(255f * alpha)), 0f, new Vector2(0f), 1f, SpriteEffects.None, 0f);
+            spriteBatch.DrawString(FontChild, ((Game1)Game).m_currentLevelNameMenu, new Vector2(TitleSafe.Left + TitleSafe.Width * 0.5f - nameSize.X / 2, TitleSafe.Top + TitleSafe.Height * 0.5f), Color.White * alpha, 0f, new Vector2(0f), 1f, SpriteEffects.None, 0f);
 
             spriteBatch.End();
             DrawUtils.CopyRenderState(device.RenderState, state);

@@ -258,8 +258,7 @@ namespace GardaRix
             dev.RenderState.SourceBlend = Blend.SourceAlpha;
             dev.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
 
-            dev.SamplerStates[0].AddressU = TextureAddressMode.Wrap;
-            dev.SamplerStates[0].AddressV = TextureAddressMode.Wrap;
+            dev.SamplerStates[0] = SamplerState.LinearWrap;
 
             Matrix[] transforms = new Matrix[m_model.Bones.Count];
             m_model.CopyAbsoluteBoneTransformsTo(transforms);

@@ -10,13 +10,27 @@ using SwfSharp360.Render.Storage;
 using SwfSharp360.Render;
 using SwfSharp360.Core.Tags;
 using Ixrero.Fonts;
+using System.Globalization;
+using System.Xml;
 
 namespace GardaRix
 {
-    class MenuWidget_Sprite : IMenuWidget
+    /// <summary>
+    /// Displays a texture at a position: menu XML &lt;widget type="image"&gt;&lt;texture name="" x="" y=""/&gt;
+    /// </summary>
+    class MenuWidget_Image : IMenuWidget
     {
-        public MenuWidget_Sprite()
+        Texture2D m_texture;
+        SpriteBatch m_batch;
+        Vector2 m_pos;
+
+        public MenuWidget_Image(XmlNode node, ContentManager content, SpriteBatch spriteBatch, Game game)
         {
+            XmlElement textureNode = ((XmlElement)node)["texture"];
+            m_texture = content.Load<Texture2D>(@"Textures\" + textureNode.GetAttribute("name"));
+            m_pos = new Vector2(float.Parse(textureNode.GetAttribute("x"), CultureInfo.InvariantCulture),
+                float.Parse(textureNode.GetAttribute("y"), CultureInfo.InvariantCulture));
+            m_batch = spriteBatch;
         }
 
         public void Update(GameTime time)
@@ -24,6 +38,9 @@ namespace GardaRix
         }
         public void Draw(GameTime time)
         {
+            m_batch.Begin();
+            m_batch.Draw(m_texture, m_pos, Color.White);
+            m_batch.End();
         }
     }
 }

@@ -300,7 +300,7 @@ namespace GardaRix
 
         private void AutoSignIn()
         {
-            int index = m_game.m_controll_Index;
+            int index = (int)m_game.m_controll_Index;
 
             bool autoSignIn = false;
 

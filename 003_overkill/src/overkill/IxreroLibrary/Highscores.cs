@@ -22,7 +22,7 @@ namespace Ixrero
     /// 4) Implement the GetGroupIdentifier() method
     /// 
     /// </summary>
-    public abstract class BaseScoreRecord : IComparable
+    public abstract class BaseScoreRecord : Highscore, IComparable
     {
         public abstract int CompareTo(object other);
 
@@ -101,7 +101,7 @@ namespace Ixrero
 
         #region Public Methods
 
-        public string Name
+        public override string Name
         {
             get { return m_name; }
             set { m_name = value; }
@@ -172,4 +172,29 @@ namespace Ixrero
         #endregion
     }
     #endregion 
+
+    /// <summary>
+    /// What every record in a HighscoresTable has: who, whether it was scored on this machine, and when.
+    /// </summary>
+    public abstract class Highscore
+    {
+        public abstract string Name { get; set; }
+
+        /// <summary> True for scores made on this machine; set again on loading, never stored. </summary>
+        [DontSerialize]
+        public bool IsLocal { get; set; }
+
+        public DateTime When { get; set; }
+    }
+
+    /// <summary>
+    /// A HighscoresTable record with a score: best (highest) first, by BasicScoreRecord's rules.
+    /// </summary>
+    public class BasicHighscore : BasicScoreRecord, IComparable<BasicHighscore>
+    {
+        public int CompareTo(BasicHighscore other)
+        {
+            return CompareTo((object)other);
+        }
+    }
 }

@@ -89,7 +89,7 @@ namespace Ixrero
         protected override void LoadContent()
         {
             m_hbgLogoRenderer = new Renderer(this);
-            m_hbfLogo = SwfTemplate.LoadSwf(Path.Combine(Content.RootDirectory, @"IxreroContent\Ixrero_Logo_Animate_HBF.swf")).Create(m_hbgLogoRenderer);
+            m_hbfLogo = SwfTemplate.LoadSwf(Path.Combine(Content.RootDirectory, "IxreroContent", "Ixrero_Logo_Animate_HBF.swf")).Create(m_hbgLogoRenderer);
             base.LoadContent();
         }
 

@@ -31,7 +31,7 @@ namespace Microsoft.Xna.Framework.Storage
         internal StorageContainer(string titleName, PlayerIndex? player)
         {
             TitleName = titleName.Replace('\\', '/');
-            Path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SavedGames", TitleName, player.HasValue ? "Player" + ((int)player.Value + 1) : "AllPlayers");
+            Path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "SavedGames", TitleName, player.HasValue ? "Player" + ((int)player.Value + 1) : "AllPlayers");
             Directory.CreateDirectory(Path);
         }
 

@@ -1,68 +1,30 @@
 using System;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using System.Xml.Serialization;
 using GardaRix;
-using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
+using static BlastOff.Tests.GameHarness;
 
 namespace BlastOff.Tests
 {
     /// <summary>
     /// Issue 7: save data, unlocks, the cheat widget and trial mode, through Game1 and its menus, driven by
-    /// the keyboard-driven pad through PlayHarness (run under Xvfb). Each test gets an empty storage folder (XDG_DATA_HOME).
+    /// the keyboard-driven pad through GameHarness (run under Xvfb). Each test gets an empty storage folder (XDG_DATA_HOME).
     /// </summary>
     public class ProgressTests : IDisposable
     {
-        /// <summary>SDL scancodes of the pad's keys (stubs/Controller/StartupHook.cs) that PlayHarness does not name.</summary>
-        const int B = 5, Y = 28, Back = 42, RB = 229, Up = 82, Right = 79;
-        const int A = PlayHarness.A, LB = PlayHarness.LB, Down = PlayHarness.Down;
-
-        readonly string m_oldData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-        readonly string m_data = Path.Combine(Path.GetTempPath(), "blastoff_progress_" + Guid.NewGuid().ToString("N"));
-
-        public ProgressTests()
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_data);
-            Directory.CreateDirectory(m_data);
-        }
+        readonly DataFolder m_data = new DataFolder();
 
         public void Dispose()
         {
             Guide.SimulateTrialMode = true;
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_oldData);
-            Directory.Delete(m_data, true);
+            m_data.Dispose();
         }
 
         string SaveFile
         {
-            get { return Path.Combine(m_data, "SavedGames", "BlastOff", "AllPlayers", Environment.UserName + "2.xml"); }
-        }
-
-        /// <summary>
-        /// PlayHarness.Launch (main menu, controller one signed in, saved data loaded), with MonoGame's sound
-        /// system marked uninitialised again, since disposing an earlier Game1 shut it down.
-        /// </summary>
-        static Game1 Start()
-        {
-            FieldInfo state = typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
-            state.SetValue(null, Enum.ToObject(state.FieldType, 0));
-            return PlayHarness.Launch();
-        }
-
-        static void Press(Game1 game, params int[] keys)
-        {
-            foreach (int key in keys)
-            {
-                PlayHarness.Hold(game, key, 2);
-            }
-        }
-
-        static MenuManager Menus(Game1 game)
-        {
-            return game.Components.OfType<MenuManager>().Single();
+            get { return Path.Combine(m_data.Path, "SavedGames", "BlastOff", "AllPlayers", Environment.UserName + "2.xml"); }
         }
 
         static int Selected(Game1 game)
@@ -72,7 +34,7 @@ namespace BlastOff.Tests
 
         static string Title(Game1 game)
         {
-            return (string)typeof(MenuWidget_Text).GetField("m_message", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Menus(game).m_menu.GetTextWidget(0));
+            return (string)Field(Menus(game).m_menu.GetTextWidget(0), "m_message");
         }
 
         /// <summary> What the leaderboard does at the end of a level: the level counts as done with every astronaut and the brick score. </summary>
@@ -88,10 +50,10 @@ namespace BlastOff.Tests
         {
             Guide.SimulateTrialMode = false;
             int volume;
-            using (Game1 game = Start())
+            using (Game1 game = Launch())
             {
                 Press(game, Down);
-                PlayHarness.Hold(game, Right, 5);
+                Hold(game, Right, 5);
                 volume = game.m_save.musicVolume;
                 Assert.True(volume > 128);
                 Press(game, Up, A, A, A);
@@ -100,7 +62,7 @@ namespace BlastOff.Tests
             }
             Assert.True(File.Exists(SaveFile));
 
-            using (Game1 game = Start())
+            using (Game1 game = Launch())
             {
                 Assert.Equal(1, game.m_save.easy);
                 Assert.Equal(1, game.m_save.easyBrick);
@@ -115,7 +77,7 @@ namespace BlastOff.Tests
         public void Bought_TwelfthEasyLevel_UnlocksMediumAndShowsFinishEasyOnce()
         {
             Guide.SimulateTrialMode = false;
-            using (Game1 game = Start())
+            using (Game1 game = Launch())
             {
                 Press(game, A, Down);
                 Assert.Equal(0, Selected(game)); // Medium still locked
@@ -123,7 +85,7 @@ namespace BlastOff.Tests
                 Press(game, A, Up, A);
                 Assert.Equal("Easy12.xml", game.m_currentLevel.Name);
                 CompleteLevel(game);
-                PlayHarness.Frames(game, 1);
+                Frames(game, 1);
                 Assert.Equal("Easy Complete!", Title(game));
 
                 Press(game, A, Down);
@@ -131,7 +93,7 @@ namespace BlastOff.Tests
 
                 Press(game, Up, A, Up, A);
                 CompleteLevel(game);
-                PlayHarness.Frames(game, 1);
+                Frames(game, 1);
                 Assert.Equal("Easy", Title(game)); // back to the level list, not finish_easy again
             }
         }
@@ -140,7 +102,7 @@ namespace BlastOff.Tests
         public void Bought_CheatSequence_UnlocksItsDifficulty()
         {
             Guide.SimulateTrialMode = false;
-            using (Game1 game = Start())
+            using (Game1 game = Launch())
             {
                 Press(game, LB, RB, LB, RB, Y);
                 Assert.Equal(0xFFFFFFF, game.m_save.med);
@@ -167,7 +129,7 @@ namespace BlastOff.Tests
             }
             string before = File.ReadAllText(SaveFile);
 
-            using (Game1 game = Start())
+            using (Game1 game = Launch())
             {
                 Assert.Equal(0, game.m_save.easy);
                 Press(game, A, A, A);
@@ -180,7 +142,7 @@ namespace BlastOff.Tests
         [Fact]
         public void Trial_MediumIsRestricted_ThirdLevelLeadsToUpsellLevels()
         {
-            using (Game1 game = Start())
+            using (Game1 game = Launch())
             {
                 game.UnlockDiff(1);
                 Press(game, A, Down);
@@ -192,14 +154,14 @@ namespace BlastOff.Tests
                 menus.m_menu.GetMenuWidget().SetSelected(1);
                 menus.MenuItem_Select("Medium");
                 menus.Menu_Change("Content\\Menu\\gsg_menu_level.xml");
-                PlayHarness.Frames(game, 1);
+                Frames(game, 1);
                 Press(game, Up);
                 Assert.Equal(2, Selected(game)); // three levels in trial
 
                 Press(game, A);
                 Assert.Equal("Medium03.xml", game.m_currentLevel.Name);
                 CompleteLevel(game);
-                PlayHarness.Frames(game, 1);
+                Frames(game, 1);
                 Assert.Equal("Trial Levels Complete", Title(game));
             }
         }
@@ -207,7 +169,7 @@ namespace BlastOff.Tests
         [Fact]
         public void Trial_SellScreenOnFifthLevelLoad_AThenContinues()
         {
-            using (Game1 game = Start())
+            using (Game1 game = Launch())
             {
                 Press(game, A, A);
                 for (int load = 1; load <= 5; load++)
@@ -220,7 +182,7 @@ namespace BlastOff.Tests
                         Press(game, Back);
                     }
                 }
-                PlayHarness.Frames(game, 200);
+                Frames(game, 200);
                 Press(game, A);
                 Assert.False(game.m_sellScreen.Visible);
                 Assert.Equal(GameState.PlayingGame, game.m_gameState);
@@ -230,7 +192,7 @@ namespace BlastOff.Tests
         [Fact]
         public void Trial_Quit_ShowsUpsellQuit()
         {
-            using (Game1 game = Start())
+            using (Game1 game = Launch())
             {
                 Press(game, Down, Down, Down, Down, Down);
                 Assert.Equal(5, Selected(game));

@@ -1,11 +1,10 @@
 using System.Collections;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.InteropServices;
 using GardaRix;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
+using static BlastOff.Tests.GameHarness;
 
 namespace BlastOff.Tests
 {
@@ -15,59 +14,28 @@ namespace BlastOff.Tests
     /// </summary>
     public class StartTests
     {
-        [DllImport("libSDL2-2.0.so.0")] static extern System.IntPtr SDL_GetKeyboardState(System.IntPtr numkeys);
-        [DllImport("libSDL2-2.0.so.0")] static extern void SDL_JoystickUpdate();
-
-        const int KeyA = 4, KeyB = 5, KeyRight = 79, KeyDown = 81;
-
         /// <summary>
-        /// Attaches the controller stand-in, then steps a new Game1 until its logo movie has ended.
+        /// Steps a new Game1 until its logo movie has ended.
         /// </summary>
         static Game1 StartToMainMenu()
         {
-            // MonoGame 3.8.3 closes OpenAL when any Game is disposed and never reopens it: mark sound as not started.
-            FieldInfo state = typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
-            state.SetValue(null, System.Enum.ToObject(state.FieldType, 0));
-            StartupHook.Initialize();
-            Game1 game = new Game1();
-            game.RunOneFrame();
+            Game1 game = Start();
             Assert.True(game.swfMovies.CurrentFrame < game.swfMovies.Definition.Frames.Count - 1);
             for (int i = 0; i < 1000 && game.swfMovies.CurrentFrame < game.swfMovies.Definition.Frames.Count - 1; i++)
             {
-                game.RunOneFrame();
+                Frames(game, 1);
             }
-            game.RunOneFrame();
+            Frames(game, 1);
             return game;
         }
 
         /// <summary>
-        /// Marks a key (SDL scancode) held in SDL's keyboard state for a few frames, then lets it go. RunOneFrame
-        /// pumps no SDL events, so SDL's joystick update (which runs the controller stand-in) is called each frame.
+        /// Holds a pad key for three frames, then leaves it up for three.
         /// </summary>
         static void Press(Game1 game, int key)
         {
-            Marshal.WriteByte(SDL_GetKeyboardState(System.IntPtr.Zero), key, 1);
-            for (int i = 0; i < 3; i++)
-            {
-                SDL_JoystickUpdate();
-                game.RunOneFrame();
-            }
-            Marshal.WriteByte(SDL_GetKeyboardState(System.IntPtr.Zero), key, 0);
-            for (int i = 0; i < 3; i++)
-            {
-                SDL_JoystickUpdate();
-                game.RunOneFrame();
-            }
-        }
-
-        static MenuManager Menus(Game1 game)
-        {
-            return game.Components.OfType<MenuManager>().Single();
-        }
-
-        static object Field(object o, string name)
-        {
-            return o.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+            Hold(game, key, 3);
+            Frames(game, 2);
         }
 
         /// <summary>
@@ -98,17 +66,17 @@ namespace BlastOff.Tests
         {
             using (Game1 game = StartToMainMenu())
             {
-                Press(game, KeyA);
+                Press(game, A);
                 Assert.True(game.controllerSelected);
                 Assert.Contains(Gamer.SignedInGamers.Cast<SignedInGamer>(), g => g.PlayerIndex == game.m_controll_Index);
                 Assert.Equal(new[] { "Easy", "Medium (locked)", "Hard (locked)", "Insane (locked)" }, Items(game));
 
-                Press(game, KeyA);
+                Press(game, A);
                 string[] levels = Items(game);
                 Assert.Equal(new[] { "First Flight", "Side Pull", "Two Aboard" }, levels.Take(3));
                 Assert.All(levels.Skip(3), item => Assert.Equal("???? (locked)", item));
 
-                Press(game, KeyB);
+                Press(game, B);
                 Assert.Equal("Easy", Items(game)[0]);
             }
         }
@@ -118,13 +86,13 @@ namespace BlastOff.Tests
         {
             using (Game1 game = StartToMainMenu())
             {
-                Press(game, KeyA);
-                Press(game, KeyB);
-                Press(game, KeyDown);
-                Press(game, KeyDown);
+                Press(game, A);
+                Press(game, B);
+                Press(game, Down);
+                Press(game, Down);
                 int before = game.m_save.soundVolume;
                 Cue unplayed = (Cue)Field(Menus(game), "sfxCue");
-                Press(game, KeyRight);
+                Press(game, Right);
 
                 Assert.True(game.m_save.soundVolume > before);
                 float[] volume = (float[])Field(game.audioEngine.GetCategory("Default"), "_volume");

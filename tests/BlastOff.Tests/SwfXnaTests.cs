@@ -127,6 +127,37 @@ namespace BlastOff.Tests
             }
         }
 
+        [Fact]
+        public void Renderer_GradientFills_MapTheGradientSquareOntoTheShape()
+        {
+            // The fill matrix maps the gradient square (-16384..16384 twips) onto the whole stage.
+            var square = new SwfSharp.Matrix { ScaleX = 6400 / 32768f, ScaleY = 6400 / 32768f, TranslateX = 3200, TranslateY = 3200 };
+            var records = new[] { new GradientRecord(0, Color.Red.ToSwf()), new GradientRecord(255, Color.Lime.ToSwf()) };
+            using (var game = CreateGame())
+            {
+                var linear = Render(game, r =>
+                    {
+                        r.SetFill(GradientMode.Linear, square, records, 0);
+                        r.CreateShape(new[] { Square(0, 0, 6400) }).Draw();
+                    });
+                var radial = Render(game, r =>
+                    {
+                        r.SetFill(GradientMode.Radial, square, records, 0);
+                        r.CreateShape(new[] { Square(0, 0, 6400) }).Draw();
+                    });
+
+                // Linear runs along x: red at the left, lime at the right, half-way in the middle.
+                Assert.True(linear[(32 * 64) + 1].R > 240 && linear[(32 * 64) + 1].G < 15, linear[(32 * 64) + 1].ToString());
+                Assert.True(linear[(32 * 64) + 62].G > 240 && linear[(32 * 64) + 62].R < 15, linear[(32 * 64) + 62].ToString());
+                Assert.InRange(linear[(32 * 64) + 32].G, 118, 138);
+
+                // Radial runs by distance from the centre: red there, lime at an edge's midpoint, same along y.
+                Assert.True(radial[(32 * 64) + 32].R > 240 && radial[(32 * 64) + 32].G < 15, radial[(32 * 64) + 32].ToString());
+                Assert.True(radial[(32 * 64) + 0].G > 240, radial[(32 * 64) + 0].ToString());
+                Assert.True(radial[(0 * 64) + 32].G > 240, radial[(0 * 64) + 32].ToString());
+            }
+        }
+
         /// <summary>
         /// Draws a shape as a movie does: its transform set first (the mask steps leave a full-stage transform set).
         /// </summary>

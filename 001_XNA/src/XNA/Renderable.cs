@@ -1,5 +1,7 @@
 namespace SwfSharp.XNA
 {
+    using System.Linq;
+    using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
 
     /// <summary>
@@ -28,6 +30,11 @@ namespace SwfSharp.XNA
         protected VertexBuffer m_vbuff;
 
         /// <summary>
+        /// The vertices, kept for texture fills (their texture coordinates are made from the positions).
+        /// </summary>
+        protected DefaultVertex[] m_verts;
+
+        /// <summary>
         /// Gets the device.
         /// </summary>
         protected GraphicsDevice Device
@@ -39,7 +46,8 @@ namespace SwfSharp.XNA
         }
 
         /// <summary>
-        /// Draws the triangles with the renderer's effect, as it stands.
+        /// Draws the triangles with the renderer's effect, as it stands; a texture fill gets texture coordinates
+        /// from the effect's TextureTransform applied to each position.
         /// </summary>
         public void Draw()
         {
@@ -50,9 +58,18 @@ namespace SwfSharp.XNA
 
             this.m_renderer.Effect.CurrentTechnique.Passes[0].Begin();
 
-            this.Device.VertexDeclaration = this.m_vdecl;
-            this.Device.Vertices[0].SetSource(this.m_vbuff, 0, DefaultVertex.Size);
-            this.Device.DrawPrimitives(PrimitiveType.TriangleList, 0, this.m_nPrimitives);
+            var effect = this.m_renderer.Effect;
+            if (effect.TextureEnabled)
+            {
+                var verts = this.m_verts.Select(v => new VertexPositionTexture(v.pos, Vector2.Transform(new Vector2(v.pos.X, v.pos.Y), effect.TextureTransform))).ToArray();
+                this.Device.DrawUserPrimitives(PrimitiveType.TriangleList, verts, 0, this.m_nPrimitives);
+            }
+            else
+            {
+                this.Device.VertexDeclaration = this.m_vdecl;
+                this.Device.Vertices[0].SetSource(this.m_vbuff, 0, DefaultVertex.Size);
+                this.Device.DrawPrimitives(PrimitiveType.TriangleList, 0, this.m_nPrimitives);
+            }
 
             this.m_renderer.Effect.CurrentTechnique.Passes[0].End();
         }

@@ -50,6 +50,7 @@ namespace SwfSharp.XNA
                 this.m_vbuff = new VertexBuffer(this.Device, typeof(DefaultVertex), verts.Length, BufferUsage.WriteOnly);
 
                 this.m_vbuff.SetData(verts);
+                this.m_verts = verts;
             }
         }
     }

@@ -33,6 +33,11 @@ namespace SwfSharp.XNA
         private Texture2D m_gradient;
 
         /// <summary>
+        /// The radial gradient texture: the ramp by distance from the centre (0) to the edge's midpoints (1).
+        /// </summary>
+        private Texture2D m_radialGradient;
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="SwfRendererEffect"/> class.
         /// </summary>
         public SwfRendererEffect(GraphicsDevice device)
@@ -128,7 +133,8 @@ namespace SwfSharp.XNA
         }
 
         /// <summary>
-        /// Fills with a gradient: a 256-texel ramp through the colours at their ratios (0-1).
+        /// Fills with a gradient: a 256-texel ramp through the colours at their ratios (0-1), along x, or when
+        /// radial a 128x128 square coloured by the ramp at the distance from its centre.
         /// </summary>
         public void SetFillGradient(IEnumerable<RGBA> colours, IEnumerable<float> ratios, bool radial)
         {
@@ -143,11 +149,27 @@ namespace SwfSharp.XNA
                         : Color.Lerp(stops[next - 1].Colour, stops[next].Colour, (t - stops[next - 1].Ratio) / (stops[next].Ratio - stops[next - 1].Ratio));
             }
 
-            this.m_gradient = this.m_gradient ?? new Texture2D(this.GraphicsDevice, ramp.Length, 1);
-            this.m_gradient.SetData(ramp);
+            if (radial)
+            {
+                var texels = new Color[128 * 128];
+                for (var i = 0; i < texels.Length; i++)
+                {
+                    var distance = Vector2.Distance(new Vector2((i % 128) + 0.5f, (i / 128) + 0.5f), new Vector2(64)) / 64;
+                    texels[i] = ramp[(int)Math.Min(distance * 255, 255)];
+                }
+
+                this.m_radialGradient = this.m_radialGradient ?? new Texture2D(this.GraphicsDevice, 128, 128);
+                this.m_radialGradient.SetData(texels);
+            }
+            else
+            {
+                this.m_gradient = this.m_gradient ?? new Texture2D(this.GraphicsDevice, ramp.Length, 1);
+                this.m_gradient.SetData(ramp);
+            }
+
             this.FillAddressMode = TextureAddressMode.Clamp;
             this.FillFilter = TextureFilter.Linear;
-            this.FillTexture = this.m_gradient;
+            this.FillTexture = radial ? this.m_radialGradient : this.m_gradient;
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ using Xunit;
 namespace BlastOff.Tests
 {
     /// <summary>
-    /// The game's own parts that issue 4 added: particles, gravity grid, image menu widget (run under Xvfb).
+    /// The game's particles, gravity grid, image menu widget (run under Xvfb).
     /// </summary>
     public class GameTests
     {

@@ -43,14 +43,17 @@ namespace BlastOff.Tests
             {
                 var table = new BasicHighscoresTable<int>();
                 table.AddHighscore(1, "Ann", new BasicHighscore { Score = 7 });
+                table.AddHighscore(1, "Bob", new BasicHighscore { Score = 3 });
+                table.AddHighscore(1, "Cy", new BasicHighscore { Score = 9 });
                 table.Save(title, false);
 
                 var loaded = new BasicHighscoresTable<int>();
                 loaded.Load(title, true);
-                BasicHighscore local = Assert.Single(loaded.GetLocalHighscores(1));
+                BasicHighscore local = loaded.GetLocalHighscores(1).ElementAt(1);
                 Assert.True(local.IsLocal);
                 Assert.Equal(("Ann", 7f), (local.Name, local.Score));
-                Assert.False(Assert.Single(loaded.GetGlobalHighscores(1)).IsLocal);
+                Assert.All(loaded.GetGlobalHighscores(1), s => Assert.False(s.IsLocal));
+                Assert.Equal(new[] { "Cy", "Ann", "Bob" }, loaded.GetCombinedHighscores(1).Select(s => s.Name));
 
                 var stream = new MemoryStream();
                 table.Transmit(new BinaryWriter(stream));
@@ -59,7 +62,7 @@ namespace BlastOff.Tests
                 bool changed = false;
                 remote.HighscoresChanged += (sender, e) => changed = e.RecievedNewScores;
                 remote.Recieve(new BinaryReader(stream));
-                BasicHighscore received = Assert.Single(remote.GetGlobalHighscores(1));
+                BasicHighscore received = remote.GetGlobalHighscores(1).ElementAt(1);
                 Assert.Equal(("Ann", 7f, false), (received.Name, received.Score, received.IsLocal));
                 Assert.Empty(remote.GetLocalHighscores(1));
                 Assert.True(changed);

@@ -9,7 +9,7 @@ using static BlastOff.Tests.GameHarness;
 namespace BlastOff.Tests
 {
     /// <summary>
-    /// Issue 7: save data, unlocks, the cheat widget and trial mode, through Game1 and its menus, driven by
+    /// Save data, unlocks, the cheat widget and trial mode, through Game1 and its menus, driven by
     /// the keyboard-driven pad through GameHarness (run under Xvfb). Each test gets an empty storage folder (XDG_DATA_HOME).
     /// </summary>
     public class ProgressTests : IDisposable

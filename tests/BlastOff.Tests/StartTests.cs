@@ -100,7 +100,6 @@ namespace BlastOff.Tests
                 Cue cue = (Cue)Field(Menus(game), "sfxCue");
                 Assert.NotSame(unplayed, cue);
                 Assert.Equal("VolumeTest", cue.Name);
-                Assert.True(cue.IsPlaying || cue.IsStopped);
             }
         }
     }

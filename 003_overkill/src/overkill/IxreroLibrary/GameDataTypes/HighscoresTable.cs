@@ -310,9 +310,9 @@ namespace Ixrero
                         return true;
 
                     if (x.IsLocal)
-                        return x.CompareTo(y) > 0;
+                        return x.CompareTo(y) >= 0;
                     else
-                        return x.CompareTo(y) < 0;
+                        return x.CompareTo(y) <= 0;
                 }
                 return false;
             }

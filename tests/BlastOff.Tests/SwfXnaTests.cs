@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SwfSharp;
@@ -239,6 +240,15 @@ namespace BlastOff.Tests
                 Assert.Equal(new Color(0, 128, 128), pixels[(32 * 64) + 32]);
                 Assert.Equal(Color.Black, pixels[(4 * 64) + 32]);
                 Assert.Equal(Color.Black, pixels[(60 * 64) + 32]);
+
+                // Drawing it again leaves the device holding no more graphics resources than before.
+                var resources = (List<WeakReference>)typeof(GraphicsDevice).GetField("_resources", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.GraphicsDevice);
+                int count = resources.Count;
+                for (int i = 0; i < 10; i++)
+                {
+                    movie.Draw();
+                }
+                Assert.Equal(count, resources.Count);
             }
 
             File.Delete(path);

@@ -47,6 +47,11 @@ namespace SwfSharp.XNA
         private VertexDeclaration m_screenQuad_vdecl;
 
         /// <summary>
+        /// The vertex declaration of BeginDraw's full screen rect (positions only).
+        /// </summary>
+        private VertexDeclaration m_fullScreenRect_vdecl;
+
+        /// <summary>
         /// The masking depth.
         /// </summary>
         private int maskingDepth;
@@ -70,6 +75,8 @@ namespace SwfSharp.XNA
 
             this.m_screenQuad_vbuff = new VertexBuffer(this.Device, typeof(DefaultVertex), 4, BufferUsage.WriteOnly);
             this.m_screenQuad_vdecl = new VertexDeclaration(DefaultVertex.elements);
+            this.m_fullScreenRect_vdecl = new VertexDeclaration(
+                new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0));
 
             this.m_screenQuad_vbuff.SetData(
                 new[]
@@ -207,8 +214,7 @@ namespace SwfSharp.XNA
 
             this.m_effect.CurrentTechnique.Passes[0].Begin();
 
-            this.Device.VertexDeclaration = new VertexDeclaration(
-                new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0));
+            this.Device.VertexDeclaration = this.m_fullScreenRect_vdecl;
 
             this.Device.DrawUserPrimitives(PrimitiveType.TriangleStrip, fullScreenRect, 0, 2);
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -93,6 +94,8 @@ namespace BlastOff.Tests
             public DateTime When { get; set; }
             public Token Tag { get; set; }
             public Token Missing { get; set; }
+            public bool Flag { get; set; }
+            public List<int> Items { get; set; }
             public double Field;
         }
 
@@ -101,12 +104,13 @@ namespace BlastOff.Tests
         {
             var stream = new MemoryStream();
             var when = new DateTime(2010, 5, 4, 3, 2, 1);
-            new BinaryWriter(stream).Serialize(new Record { Name = "n", Secret = 42, When = when, Tag = new Token("t"), Field = 1.5 });
+            new BinaryWriter(stream).Serialize(new Record { Name = "n", Secret = 42, When = when, Tag = new Token("t"), Flag = true, Items = new List<int> { 1 }, Field = 1.5 });
             stream.Position = 0;
             Record copy = new BinaryReader(stream).Deserialize<Record>();
 
-            Assert.Equal(("n", 0, when, "t", 1.5), (copy.Name, copy.Secret, copy.When, copy.Tag.Text, copy.Field));
+            Assert.Equal(("n", 0, when, "t", true, 1.5), (copy.Name, copy.Secret, copy.When, copy.Tag.Text, copy.Flag, copy.Field));
             Assert.Null(copy.Missing);
+            Assert.NotNull(copy.Items); // a type with an indexer: its indexer is not a member to write
             Assert.Equal(stream.Length, stream.Position);
         }
 
@@ -226,6 +230,12 @@ namespace BlastOff.Tests
                     game.ShareConnection.Update();
                     game.ShareConnection.Update();
                     Assert.Equal("Connected", state.GetValue(game.ShareConnection).ToString());
+
+                    // The live gamer signs out: the session is left and the connection looks for another.
+                    var signedOut = (EventHandler<SignedOutEventArgs>)typeof(SignedInGamer).GetField("SignedOut", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                    signedOut(null, new SignedOutEventArgs(Gamer.SignedInGamers[0]));
+                    Assert.Equal("Disconnected", state.GetValue(game.ShareConnection).ToString());
+                    game.ShareConnection.Update();
                 }
             }
             finally

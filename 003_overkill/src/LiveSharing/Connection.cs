@@ -76,7 +76,7 @@ namespace Ixrero.LiveSharing
                 m_liveGamer = null;
                 if (m_session != null)
                 {
-                    m_session = null;
+                    Disconnect();
                 }
 
                 FindNewHostGamer();
@@ -136,6 +136,8 @@ namespace Ixrero.LiveSharing
 
         void OnFoundGame(IAsyncResult result)
         {
+            if (m_state == ConnectionState.Disabled)
+                return;
             try
             {
                 int highestHostPreference = SessionPropertyValue;
@@ -207,6 +209,8 @@ namespace Ixrero.LiveSharing
 
         void OnJoinedGame(IAsyncResult result)
         {
+            if (m_state == ConnectionState.Disabled)
+                return;
             try
             {
                 m_session = NetworkSession.EndJoin(result);
@@ -232,17 +236,27 @@ namespace Ixrero.LiveSharing
 
         void OnCreatedConnection(IAsyncResult result)
         {
-            m_session = NetworkSession.EndCreate(result);
-            m_session.AllowHostMigration = false;
-            m_session.AllowJoinInProgress = true;
-            if (m_session != null)
+            if (m_state == ConnectionState.Disabled)
+                return;
+            try
             {
-                m_lastClientConnectTime = DateTime.Now;
-                m_state = ConnectionState.Connected;
-                OnEnterSession();
+                m_session = NetworkSession.EndCreate(result);
+                if (m_session != null)
+                {
+                    m_session.AllowHostMigration = false;
+                    m_session.AllowJoinInProgress = true;
+                    m_lastClientConnectTime = DateTime.Now;
+                    m_state = ConnectionState.Connected;
+                    OnEnterSession();
+                }
+                else
+                    m_state = ConnectionState.Disconnected;
             }
-            else
+            catch
+            {
+                m_async = null;
                 m_state = ConnectionState.Disconnected;
+            }
         }
 
         void m_session_GamerJoined(object sender, GamerJoinedEventArgs e)
@@ -297,8 +311,8 @@ namespace Ixrero.LiveSharing
                     }
                     else
                     {
-                        m_state = ConnectionState.Disabled;
                         EndConnections();
+                        m_state = ConnectionState.Disabled;
                     }
                 }
             }

@@ -8,9 +8,9 @@ namespace Ixrero
         public static float Wrap(float value, float minValue, float maxValue)
         {
             if (value > maxValue)
-                return minValue + (value - maxValue);
+                return minValue + (value - maxValue) % (maxValue - minValue);
             else if (value < minValue)
-                return maxValue - (minValue - value);
+                return maxValue - (minValue - value) % (maxValue - minValue);
             else
                 return value;
         }

@@ -200,6 +200,7 @@ namespace Ixrero
         /// <param name="table"></param>
         /// <param name="PlayerName"></param>
         /// <param name="record"></param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Debug_AddGlobalHighscore(TTableId table, string PlayerName, TRecordData record)
         {
             record.Name = PlayerName;
@@ -243,8 +244,14 @@ namespace Ixrero
                     BinaryReader reader = new BinaryReader(input);
                     Merge(m_globalHighscores, Deserialize(reader, false));
                 }
+            }
+            catch
+            {
+            }
 
-                input = container.OpenFile("Local.Highscores", FileMode.Open);
+            try
+            {
+                Stream input = container.OpenFile("Local.Highscores", FileMode.Open);
                 if (input != null)
                 {
                     BinaryReader reader = new BinaryReader(input);

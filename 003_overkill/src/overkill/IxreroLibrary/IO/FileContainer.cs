@@ -67,6 +67,9 @@ namespace Ixrero.IO
         {
             using (StorageContainer container = OpenContainer(player, forceDeviceSelect))
             {
+                if (container == null)
+                    return;
+
                 if (removeOthers)
                 {
                     foreach (string path in Directory.GetFiles(container.Path))
@@ -86,13 +89,17 @@ namespace Ixrero.IO
         {
             using (StorageContainer container = OpenContainer(player, forceDeviceSelect))
             {
+                if (container == null)
+                    return;
+
                 if (!keepCurrent)
                     m_files.Clear();
 
                 foreach (string path in Directory.GetFiles(container.Path))
                 {
                     MemoryStream file = new MemoryStream();
-                    file.Write(File.ReadAllBytes(path));
+                    byte[] bytes = File.ReadAllBytes(path);
+                    file.Write(bytes, 0, bytes.Length);
                     m_files[Path.GetFileName(path)] = file;
                 }
             }
@@ -102,13 +109,13 @@ namespace Ixrero.IO
         {
             int key = player.HasValue ? (int)player.Value : -1;
             StorageDevice device;
-            if (forceDeviceSelect || !s_devices.TryGetValue(key, out device) || !device.IsConnected)
+            if (forceDeviceSelect || !s_devices.TryGetValue(key, out device) || device == null || !device.IsConnected)
             {
                 IAsyncResult result = player.HasValue ? Guide.BeginShowStorageDeviceSelector(player.Value, null, null) : Guide.BeginShowStorageDeviceSelector(null, null);
                 result.AsyncWaitHandle.WaitOne();
                 s_devices[key] = device = Guide.EndShowStorageDeviceSelector(result);
             }
-            return device.OpenContainer(Name);
+            return device == null ? null : device.OpenContainer(Name);
         }
     }
 }

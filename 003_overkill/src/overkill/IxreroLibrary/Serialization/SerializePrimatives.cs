@@ -23,7 +23,9 @@ namespace Ixrero.Serialization
                     return;
             }
 
-            if (objType == typeof(char))
+            if (objType == typeof(bool))
+                writer.Write((bool)obj);
+            else if (objType == typeof(char))
                 writer.Write((char)obj);
             else if (objType == typeof(byte))
                 writer.Write((byte)obj);
@@ -63,7 +65,7 @@ namespace Ixrero.Serialization
                     var props = objType.GetProperties(BindingFlags.Public | BindingFlags.Instance);
                     foreach (var prop in props)
                     {
-                        if (prop.CanRead && prop.CanWrite)
+                        if (prop.CanRead && prop.CanWrite && prop.GetIndexParameters().Length == 0)
                         {
                             if (Attribute.GetCustomAttribute(prop, typeof(DontSerializeAttribute)) == null && prop.PropertyType.GetCustomAttributes(typeof(DontSerializeAttribute), true).Length == 0)
                             {
@@ -105,6 +107,8 @@ namespace Ixrero.Serialization
 
             // Primatives are handled by the basic types
 
+            if (objType == typeof(bool))
+                return reader.ReadBoolean();
             if (objType == typeof(char))
                 return reader.ReadChar();
             if (objType == typeof(byte))
@@ -155,7 +159,7 @@ namespace Ixrero.Serialization
                 var props = objType.GetProperties(BindingFlags.Public | BindingFlags.Instance);
                 foreach (var prop in props)
                 {
-                    if (prop.CanRead && prop.CanWrite)
+                    if (prop.CanRead && prop.CanWrite && prop.GetIndexParameters().Length == 0)
                     {
                         if (Attribute.GetCustomAttribute(prop, typeof(DontSerializeAttribute)) == null && prop.PropertyType.GetCustomAttributes(typeof(DontSerializeAttribute), true).Length == 0)
                         {

@@ -625,8 +625,10 @@ namespace GardaRix
                         container = device.OpenContainer("BlastOff");
                         success = true;
                     }
-                    catch
+                    catch (Exception e)
                     {
+                        System.Console.WriteLine("Unable To Open storage container: " + e.Message);
+                        return;
                     }
                 }
 
@@ -772,7 +774,16 @@ namespace GardaRix
             Microsoft.Xna.Framework.Storage.StorageDevice device = this.StorageDevice;
             if (device.IsConnected)
             {
-                StorageContainer container1 = device.OpenContainer("BlastOff");
+                StorageContainer container1;
+                try
+                {
+                    container1 = device.OpenContainer("BlastOff");
+                }
+                catch (Exception e)
+                {
+                    System.Console.WriteLine("Unable To Open storage container: " + e.Message);
+                    return;
+                }
                 string filePath = Path.Combine(container1.Path, "Save3.xml");
                 if (m_SIgamer != null)
                 {
@@ -876,7 +887,7 @@ namespace GardaRix
                 GamePadState test = GamePad.GetState(m_controll_Index);
                 if (!test.IsConnected && !Guide.IsVisible && !controllerDisconnected)
                 {
-                    Guide.BeginShowMessageBox(0, "Warning", "Your game controller has been disconnected. Please reconnect your game controller", new string[] { "Ok" }, 0, MessageBoxIcon.Warning, null, null);
+                    Guide.BeginShowMessageBox(m_controll_Index, "Warning", "Your game controller has been disconnected. Please reconnect your game controller", new string[] { "Ok" }, 0, MessageBoxIcon.Warning, null, null);
                     controllerDisconnected = true;
                     System.Diagnostics.Trace.WriteLine("Controller disconnected");
                    
@@ -2634,6 +2645,7 @@ namespace GardaRix
         {
             m_current_try.data = new LinkedList<ReplayPoint>();
             m_levelLoadCount++;
+            this.Components.Remove(m_sellScreen);
             m_sellScreen = new SellScreen(this);
             if (Guide.IsTrialMode && m_levelLoadCount % 5 == 0)
             {
@@ -2676,7 +2688,6 @@ namespace GardaRix
             this.Components.Remove(m_endScreen);
             this.Components.Remove(m_Leaderboard);
             this.Components.Remove(m_tut);
-            this.Components.Remove(m_sellScreen);
 
             m_background = new StarField(this, data.background);
             m_background.SetPosition(new Vector3(0, cameraPosition.Y, -100));

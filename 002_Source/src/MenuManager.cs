@@ -249,17 +249,22 @@ namespace GardaRix
                         mContainer = ((Game1)base.Game).StorageDevice.OpenContainer("BlastOff");
                         complete = true;
                     }
-                    catch
+                    catch (Exception e)
                     {
+                        System.Console.WriteLine("Unable To Open storage container: " + e.Message);
+                        break;
                     }
                 }
 
-                Leaderboard.LoadHighScoresAll(m_levelData2, System.IO.Path.Combine(mContainer.Path, "HighScores3.xml"), base.Game, "", true);
-                mContainer.Dispose();
-
-                while (!mContainer.IsDisposed)
+                if (complete)
                 {
-                    Thread.Sleep(10);
+                    Leaderboard.LoadHighScoresAll(m_levelData2, System.IO.Path.Combine(mContainer.Path, "HighScores3.xml"), base.Game, "", true);
+                    mContainer.Dispose();
+
+                    while (!mContainer.IsDisposed)
+                    {
+                        Thread.Sleep(10);
+                    }
                 }
             }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using GardaRix;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -105,6 +106,10 @@ namespace BlastOff.Tests
                 Assert.True(game.m_playerShip.Finished);
 
                 Hold(game, StartKey, 2); // skip the tally to its total
+                game.m_endScreen.Reset(); // shown again: the tally starts afresh
+                Frames(game, 2);
+                Assert.False((bool)Field(game.m_endScreen, "m_showTotal"));
+                Hold(game, StartKey, 2);
                 Hold(game, StartKey, 2);
                 Assert.Equal(GameState.Leaderboard, game.m_gameState);
                 int score = game.m_hud.m_score;
@@ -118,6 +123,45 @@ namespace BlastOff.Tests
                 Assert.Equal(GameState.PlayingGame, game.m_gameState);
                 Assert.Equal("Easy02.xml", game.m_currentLevelName);
             }
+        }
+
+        [Fact]
+        public void StorageThatWillNotOpen_LevelIsStillPlayedThroughTheLeaderboardToTheNext()
+        {
+            using (DataFolder data = new DataFolder())
+            {
+                Directory.CreateDirectory(Path.Combine(data.Path, "SavedGames"));
+                File.WriteAllText(Path.Combine(data.Path, "SavedGames", "BlastOff"), ""); // no container folder can be made
+                using (Game1 game = Launch())
+                {
+                    PlayEasy(game, 0);
+                    LaunchUntil(game, 130, () => game.m_gameState == GameState.EndOfLevelScreen);
+                    Hold(game, StartKey, 2);
+                    Hold(game, StartKey, 2);
+                    Assert.Equal(GameState.Leaderboard, game.m_gameState);
+
+                    Frames(game, 5);
+                    Hold(game, A, 2);
+                    Frames(game, 2);
+                    Assert.Equal(GameState.PlayingGame, game.m_gameState);
+                    Assert.Equal("Easy02.xml", game.m_currentLevelName);
+                }
+            }
+        }
+
+        [Fact]
+        public void LevelRecordSave_WritesEveryScore_AddingRecordsTheLevelLacked()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<Level><name>Easy01.xml</name><Record><name>Ixrero</name><score>16000</score></Record></Level>");
+            LevelRecord record = new LevelRecord();
+            record.highScores.Add(new ScoreRecord("Ann", 30000));
+            record.highScores.Add(new ScoreRecord("Ixrero", 16000));
+            record.highScores.Add(new ScoreRecord("Bob", 9000));
+            record.Save(doc.DocumentElement);
+
+            Assert.Equal(new[] { "Ann", "Ixrero", "Bob" }, doc.SelectNodes("/Level/Record/name").Cast<XmlNode>().Select(n => n.InnerText));
+            Assert.Equal("9000", doc.SelectSingleNode("/Level/Record[3]/score").InnerText);
         }
 
         [Fact]

@@ -198,25 +198,32 @@ namespace GardaRix
                         container = ((Game1)Game).StorageDevice.OpenContainer("BlastOff");
                         success = true;
                     }
-                    catch (Exception e) { }
+                    catch (Exception e)
+                    {
+                        System.Console.WriteLine("Unable To Open storage container: " + e.Message);
+                        break;
+                    }
                 }
 
-                // load in the level data for each
-                while (node != null)
+                if (success)
                 {
-                    Leaderboard.LoadHighScores(m_levelData2,
-                        Path.Combine(container.Path, "HighScores3.xml"),
-                        Game,
-                        node["Location"].InnerText, false);
-                    length++;
-                    node = node.NextSibling;
-                }
+                    // load in the level data for each
+                    while (node != null)
+                    {
+                        Leaderboard.LoadHighScores(m_levelData2,
+                            Path.Combine(container.Path, "HighScores3.xml"),
+                            Game,
+                            node["Location"].InnerText, false);
+                        length++;
+                        node = node.NextSibling;
+                    }
 
-                container.Dispose();
+                    container.Dispose();
 
-                while (!container.IsDisposed)
-                {
-                    System.Threading.Thread.Sleep(10);
+                    while (!container.IsDisposed)
+                    {
+                        System.Threading.Thread.Sleep(10);
+                    }
                 }
             }
             
@@ -476,19 +483,26 @@ namespace GardaRix
                                     container = ((Game1)Game).StorageDevice.OpenContainer("BlastOff");
                                     success = true;
                                 }
-                                catch (Exception e) { }
+                                catch (Exception e)
+                                {
+                                    System.Console.WriteLine("Unable To Open storage container: " + e.Message);
+                                    break;
+                                }
                             }
 
-                            Leaderboard.LoadHighScores(m_levelData2,
-                                Path.Combine(container.Path, "HighScores3.xml"),
-                                Game,
-                                m_levelData[m_currentSelection].Location, true);
-
-                            container.Dispose();
-
-                            while (!container.IsDisposed)
+                            if (success)
                             {
-                                System.Threading.Thread.Sleep(10);
+                                Leaderboard.LoadHighScores(m_levelData2,
+                                    Path.Combine(container.Path, "HighScores3.xml"),
+                                    Game,
+                                    m_levelData[m_currentSelection].Location, true);
+
+                                container.Dispose();
+
+                                while (!container.IsDisposed)
+                                {
+                                    System.Threading.Thread.Sleep(10);
+                                }
                             }
                         }
                     }

@@ -121,14 +121,21 @@ namespace GardaRix
                             container = ((Game1)Game).StorageDevice.OpenContainer("BlastOff");
                             SuccessOpeningContainer = true;
                         }
-                        catch { }
+                        catch (Exception e)
+                        {
+                            System.Console.WriteLine("Unable To Open storage container: " + e.Message);
+                            break;
+                        }
                     }
-                    SaveHighScores(m_levelData, Path.Combine(container.Path, "HighScores3.xml"));
-
-                    container.Dispose();
-                    while (!container.IsDisposed)
+                    if (SuccessOpeningContainer)
                     {
-                        System.Threading.Thread.Sleep(10);
+                        SaveHighScores(m_levelData, Path.Combine(container.Path, "HighScores3.xml"));
+
+                        container.Dispose();
+                        while (!container.IsDisposed)
+                        {
+                            System.Threading.Thread.Sleep(10);
+                        }
                     }
                     ((Game1)Game).ToNextLevel();
                 }
@@ -164,15 +171,22 @@ namespace GardaRix
                             container = ((Game1)Game).StorageDevice.OpenContainer("BlastOff");
                             SuccessOpeningContainer = true;
                         }
-                        catch { }
+                        catch (Exception e)
+                        {
+                            System.Console.WriteLine("Unable To Open storage container: " + e.Message);
+                            break;
+                        }
                     }
 
-                    SaveHighScores(m_levelData, Path.Combine(container.Path, "HighScores3.xml"));
-
-                    container.Dispose();
-                    while (!container.IsDisposed)
+                    if (SuccessOpeningContainer)
                     {
-                        System.Threading.Thread.Sleep(10);
+                        SaveHighScores(m_levelData, Path.Combine(container.Path, "HighScores3.xml"));
+
+                        container.Dispose();
+                        while (!container.IsDisposed)
+                        {
+                            System.Threading.Thread.Sleep(10);
+                        }
                     }
                 }
                 ((Game1)Game).SaveLevel();
@@ -203,14 +217,21 @@ namespace GardaRix
                         container = ((Game1)Game).StorageDevice.OpenContainer("BlastOff");
                         SuccessOpeningContainer = true;
                     }
-                    catch { }
+                    catch (Exception e)
+                    {
+                        System.Console.WriteLine("Unable To Open storage container: " + e.Message);
+                        break;
+                    }
                 }
-                  LoadHighScores(m_levelData, Path.Combine(container.Path, "HighScores3.xml"), Game);
-
-                container.Dispose();
-                while (!container.IsDisposed)
+                if (SuccessOpeningContainer)
                 {
-                    System.Threading.Thread.Sleep(10);
+                    LoadHighScores(m_levelData, Path.Combine(container.Path, "HighScores3.xml"), Game);
+
+                    container.Dispose();
+                    while (!container.IsDisposed)
+                    {
+                        System.Threading.Thread.Sleep(10);
+                    }
                 }
                   m_nameInput.AddScores(m_levelData);
             }
@@ -230,14 +251,21 @@ namespace GardaRix
                         container = ((Game1)Game).StorageDevice.OpenContainer("BlastOff");
                         SuccessOpeningContainer = true;
                     }
-                    catch { }
+                    catch (Exception e)
+                    {
+                        System.Console.WriteLine("Unable To Open storage container: " + e.Message);
+                        break;
+                    }
                 }
-                LoadHighScores(m_levelData, Path.Combine(container.Path, "HighScores3.xml"), Game);
-
-                container.Dispose();
-                while (!container.IsDisposed)
+                if (SuccessOpeningContainer)
                 {
-                    System.Threading.Thread.Sleep(10);
+                    LoadHighScores(m_levelData, Path.Combine(container.Path, "HighScores3.xml"), Game);
+
+                    container.Dispose();
+                    while (!container.IsDisposed)
+                    {
+                        System.Threading.Thread.Sleep(10);
+                    }
                 }
                 m_nameInput.AddScores(m_levelData);
             }
@@ -358,9 +386,9 @@ namespace GardaRix
                 System.IO.StreamReader sr = System.IO.File.OpenText(filename);
                 string input = sr.ReadToEnd();
 
-                doc.LoadXml(input);
                 sr.Close();
                 sr.Dispose();
+                doc.LoadXml(input);
             }
             catch
             {
@@ -458,9 +486,9 @@ namespace GardaRix
                 System.IO.StreamReader sr = System.IO.File.OpenText(filename);
                 string input = sr.ReadToEnd();
 
-                doc.LoadXml(input);
                 sr.Close();
                 sr.Dispose();
+                doc.LoadXml(input);
             }
             catch
             {
@@ -525,9 +553,9 @@ namespace GardaRix
                 System.IO.StreamReader sr = System.IO.File.OpenText(filename);
                 string input = sr.ReadToEnd();
 
-                doc.LoadXml(input);
                 sr.Close();
                 sr.Dispose();
+                doc.LoadXml(input);
             }
             catch
             {
@@ -591,9 +619,9 @@ namespace GardaRix
                 System.IO.StreamReader sr = System.IO.File.OpenText(filename);
                 string input = sr.ReadToEnd();
 
-                doc.LoadXml(input);
                 sr.Close();
                 sr.Dispose();
+                doc.LoadXml(input);
             }
             catch
             {
@@ -657,7 +685,7 @@ namespace GardaRix
             }
             catch
             {
-
+                System.Console.WriteLine("Unable To Save leader board");
             }
         }
     }

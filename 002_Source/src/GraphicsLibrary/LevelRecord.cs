@@ -62,7 +62,7 @@ namespace GardaRix
 
         public void Save(XmlNode node)
         {
-            name = node.Name.ToString();
+            name = (node["name"]).InnerText;
             count = CountEntries(node);
 
             XmlNode child = node.FirstChild;
@@ -90,7 +90,7 @@ namespace GardaRix
             }
             else
             {
-                if (index < highScores.Count)
+                while (index < highScores.Count)
                 {
                     child = node.LastChild;
                     XmlNode val = child.Clone();
@@ -98,7 +98,7 @@ namespace GardaRix
                     (val["score"]).InnerText = highScores[index].score.ToString(NumberFormatInfo.InvariantInfo);
 
                     child.ParentNode.InsertAfter(val, child);
-
+                    index++;
                 }
 
             }

@@ -248,7 +248,7 @@ namespace GardaRix
             //Clean up dead shooting stars
             try
             {
-                foreach (ShootingStarData data in m_shootingStars)
+                foreach (ShootingStarData data in m_shootingStars.ToArray())
                 {
                     if (data.m_shootLifeTimer <= 0)
                     {
@@ -485,7 +485,7 @@ namespace GardaRix
 
                         if (m_rot.Z < -MathHelper.Pi)
                         {
-                            m_rot.Z = MathHelper.Pi - (m_rot.Z + MathHelper.Pi);
+                            m_rot.Z = MathHelper.Pi + (m_rot.Z + MathHelper.Pi);
                         }
 
                         m_startingPlanet.SetRotation(m_rot.Z);
@@ -536,7 +536,11 @@ namespace GardaRix
                     {
                         if (m_rot.Z < -MathHelper.Pi)
                         {
-                            m_rot.Z = MathHelper.Pi - (m_rot.Z + MathHelper.Pi);
+                            m_rot.Z = MathHelper.Pi + (m_rot.Z + MathHelper.Pi);
+                        }
+                        else if (m_rot.Z > MathHelper.Pi)
+                        {
+                            m_rot.Z = -MathHelper.Pi + (m_rot.Z - MathHelper.Pi);
                         }
                         m_startingPlanet.SetRotation(m_rot.Z);
                     }

@@ -70,7 +70,7 @@ namespace GardaRix
                 Force = (diff * 1 / (diffSquared)) * m_pushForce;
                 Force *= -1;
             }
-            else if (diffSquared > (m_radius * 3f / 4f))
+            else if (diffSquared > (m_radius * 3f / 4f) * (m_radius * 3f / 4f))
             {
                 Force = (diff * 1 / (diffSquared)) * m_gravityConstant;
             }

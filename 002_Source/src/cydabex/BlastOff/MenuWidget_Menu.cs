@@ -166,6 +166,9 @@ namespace GardaRix
 								case "gap":
 									menuItem.type = MenuItemType.MenuItemType_Gap;
 									break;
+								default:
+									menuItem.type = MenuItemType.MenuItemType_Text;
+									break;
 							}
 						}
 						else

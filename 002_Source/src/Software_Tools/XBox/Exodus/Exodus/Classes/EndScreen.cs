@@ -600,6 +600,12 @@ namespace GardaRix
         {
             m_stage = Stage.Init;
             m_allowExit = false;
+            m_validate = true;
+            m_showTotal = false;
+            m_sound_played = false;
+            m_delay = DEFAULT_DELAY;
+            m_task = Task_Delay;
+            m_exitTask = Task_DisplayAstronaut;
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using Ixrero360;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;

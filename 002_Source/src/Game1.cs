@@ -11,7 +11,6 @@ using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Storage;
 using System.Diagnostics;
 using Ixrero;
-using Ixrero.XML;
 using SwfSharp.XNA;
 using System.Threading;
 

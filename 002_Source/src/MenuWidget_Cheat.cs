@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System.Collections.Generic;
 using System.Xml;
-using Ixrero.Fonts;
 
 namespace GardaRix
 {

@@ -5,11 +5,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using GardaRix;
-using SwfSharp360.Core;
-using SwfSharp360.Render.Storage;
-using SwfSharp360.Render;
-using SwfSharp360.Core.Tags;
-using Ixrero.Fonts;
 using System.Globalization;
 using System.Xml;
 

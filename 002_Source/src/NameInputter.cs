@@ -8,8 +8,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Storage;
 
-using Ixrero.Physics;
-using Ixrero.XNA;
 
 namespace GardaRix
 {

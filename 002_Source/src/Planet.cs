@@ -6,9 +6,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Ixrero.AudioNet;
-using Ixrero.Commerce;
-using Ixrero.Fonts;
 
 namespace GardaRix
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Ixrero360;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;

@@ -169,23 +169,23 @@ namespace SwfSharp.XNA
         {
             this.m_effect.ViewProj = Matrix.CreateOrthographicOffCenter(StageArea.Left, StageArea.Right, StageArea.Bottom, StageArea.Top, -1.0f, 1.0f);
             this.m_oldViewport = this.Device.Viewport;
-            var ha = this.m_oldViewport.Width / (float)StageArea.Width;
-            var va = this.m_oldViewport.Height / (float)StageArea.Height;
+            var scaleX = this.m_oldViewport.Width / (float)StageArea.Width;
+            var scaleY = this.m_oldViewport.Height / (float)StageArea.Height;
             var newVP = this.m_oldViewport;
 
-            if (ha > va)
+            if (scaleX > scaleY)
             {
-                var wa = va / ha;
-                var hdif = this.m_oldViewport.Width * (1f - wa);
-                newVP.X = (int)(this.m_oldViewport.X + (hdif * 0.5f));
-                newVP.Width = (int)(this.m_oldViewport.Width - hdif);
+                var widthFraction = scaleY / scaleX;
+                var widthDiff = this.m_oldViewport.Width * (1f - widthFraction);
+                newVP.X = (int)(this.m_oldViewport.X + (widthDiff * 0.5f));
+                newVP.Width = (int)(this.m_oldViewport.Width - widthDiff);
             }
             else
             {
-                var ha2 = ha / va;
-                var hdif = this.m_oldViewport.Height * (1f - ha2);
-                newVP.Y = (int)(this.m_oldViewport.Y + (hdif * 0.5f));
-                newVP.Height = (int)(this.m_oldViewport.Height - hdif);
+                var heightFraction = scaleX / scaleY;
+                var heightDiff = this.m_oldViewport.Height * (1f - heightFraction);
+                newVP.Y = (int)(this.m_oldViewport.Y + (heightDiff * 0.5f));
+                newVP.Height = (int)(this.m_oldViewport.Height - heightDiff);
             }
 
             this.Device.Viewport = newVP;

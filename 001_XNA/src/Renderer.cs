@@ -409,7 +409,7 @@ namespace SwfSharp.XNA
         /// </param>
         public void SetFill(GradientMode mode, SwfSharp.Matrix transform, GradientRecord[] records, float focalPoint)
         {
-            this.m_effect.SetFillGradient(records.Select(var => var.Colour), records.Select(var => var.Ratio / 255f), mode != GradientMode.Linear);
+            this.m_effect.SetFillGradient(records.Select(record => record.Colour), records.Select(record => record.Ratio / 255f), mode != GradientMode.Linear);
             this.m_effect.TextureTransform = transform.Inverse().ToXna() * Matrix.CreateScale(1f / 32768) * Matrix.CreateTranslation(0.5f, 0.5f, 0);
             if (mode == GradientMode.FocalRadial)
             {

@@ -102,9 +102,9 @@ namespace SwfSharp.XNA
             set
             {
                 this.tolerance = value;
-                foreach (var cache in this.cache)
+                foreach (var entry in this.cache)
                 {
-                    cache.Value.Dispose();
+                    entry.Value.Dispose();
                 }
 
                 this.cache.Clear();

@@ -61,13 +61,13 @@ namespace SwfSharp.XNA
                 // Calculate the curvature
                 if (!path.BezierCurves[k].IsStraight(currentPoint))
                 {
-                    PathData.PointDouble prevCurve =
+                    PathData.PointDouble curvature =
                         (PathData.PointDouble)(2 * path.BezierCurves[k].Control - path.BezierCurves[k].Anchor);
-                    prevCurve =
+                    curvature =
                         (PathData.PointDouble)(currentPoint * (currentPoint - 4 * path.BezierCurves[k].Control + 2 * path.BezierCurves[k].Anchor)) +
-                        prevCurve * prevCurve;
+                        curvature * curvature;
 
-                    int bez_step = (int)Math.Ceiling(Math.Sqrt(Math.Sqrt((prevCurve.X + prevCurve.Y) / (toleranceTwips * toleranceTwips))));
+                    int bez_step = (int)Math.Ceiling(Math.Sqrt(Math.Sqrt((curvature.X + curvature.Y) / (toleranceTwips * toleranceTwips))));
                     float step = 1.0f / bez_step;
 
                     for (var l = step; l < 1; l += step)

@@ -64,7 +64,7 @@ namespace SwfSharp.XNA
                     PathData.PointDouble curvature =
                         (PathData.PointDouble)(2 * path.BezierCurves[k].Control - path.BezierCurves[k].Anchor);
                     curvature =
-                        (PathData.PointDouble)(currentPoint * (currentPoint - 4 * path.BezierCurves[k].Control + 2 * path.BezierCurves[k].Anchor)) +
+                        currentPoint * (currentPoint - 4 * path.BezierCurves[k].Control + 2 * path.BezierCurves[k].Anchor) +
                         curvature * curvature;
 
                     int bez_step = (int)Math.Ceiling(Math.Sqrt(Math.Sqrt((curvature.X + curvature.Y) / (toleranceTwips * toleranceTwips))));

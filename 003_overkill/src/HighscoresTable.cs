@@ -39,9 +39,9 @@ namespace Ixrero
 
         #region Live Sharing
         [MethodImpl(MethodImplOptions.Synchronized)]
-        public void Transmit(BinaryWriter ouputStream)
+        public void Transmit(BinaryWriter outputStream)
         {
-            Serialize(ouputStream, m_globalHighscores);
+            Serialize(outputStream, m_globalHighscores);
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -123,16 +123,16 @@ namespace Ixrero
 
             for (int i = 0; i < dictionarySize; i++)
             {
-                List<TRecordData> rec = new List<TRecordData>();
+                List<TRecordData> records = new List<TRecordData>();
 
                 TTableId key = reader.Deserialize<TTableId>();
-                result.Add(key, rec);
-                int recordSize = reader.ReadInt32();
-                for (int j = 0; j < recordSize; j++)
+                result.Add(key, records);
+                int recordCount = reader.ReadInt32();
+                for (int j = 0; j < recordCount; j++)
                 {
-                    TRecordData blob = reader.Deserialize<TRecordData>();
-                    blob.IsLocal = isLocal;
-                    rec.Add(blob);
+                    TRecordData record = reader.Deserialize<TRecordData>();
+                    record.IsLocal = isLocal;
+                    records.Add(record);
                 }                
             }
 

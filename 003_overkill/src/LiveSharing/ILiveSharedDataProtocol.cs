@@ -9,7 +9,7 @@ namespace Ixrero.LiveSharing
     /// </summary>
     public interface ILiveSharedDataProtocol
     {
-        void Transmit(BinaryWriter ouputStream);
+        void Transmit(BinaryWriter outputStream);
         void Recieve(BinaryReader inputStream);
     }
 

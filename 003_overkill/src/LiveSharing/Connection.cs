@@ -199,9 +199,9 @@ namespace Ixrero.LiveSharing
             ReadyLocalGamers();
             m_session.GamerJoined += new EventHandler<GamerJoinedEventArgs>(m_session_GamerJoined);
 
-            foreach (NetworkGamer network in m_session.RemoteGamers)
+            foreach (NetworkGamer gamer in m_session.RemoteGamers)
             {
-                SendData(network);
+                SendData(gamer);
             }
 
             m_lastClientConnectTime = DateTime.Now;
@@ -371,12 +371,12 @@ namespace Ixrero.LiveSharing
                     foreach (KeyValuePair<uint, ILiveSharedDataProtocol> kvp in ILiveSharedDataProtocolRegistration.RegisteredProtocols)
                     {
                         writer.Write(kvp.Key);
-                        int len = writer.Position;
+                        int lengthPosition = writer.Position;
                         writer.Write(0xBAADF00D);
                         kvp.Value.Transmit(writer);
 
-                        int newLen = writer.Position - len - 4;
-                        writer.Position = len;
+                        int newLen = writer.Position - lengthPosition - 4;
+                        writer.Position = lengthPosition;
                         writer.Write(newLen);
                         writer.Seek(0, SeekOrigin.End);
                     }
@@ -394,7 +394,7 @@ namespace Ixrero.LiveSharing
 
         bool RecieveData()
         {
-            bool hostIsClosed = false;
+            bool receivedFromHost = false;
 
             while (m_session.LocalGamers[0].IsDataAvailable)
             {
@@ -431,7 +431,7 @@ namespace Ixrero.LiveSharing
                         }
                     }
 
-                    hostIsClosed |= m_session.Host.Gamertag == gamer.Gamertag;
+                    receivedFromHost |= m_session.Host.Gamertag == gamer.Gamertag;
                 }
                 finally
                 {
@@ -439,7 +439,7 @@ namespace Ixrero.LiveSharing
                 }
             }
 
-            return hostIsClosed;
+            return receivedFromHost;
         }
     }
 }

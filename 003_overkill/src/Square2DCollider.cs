@@ -94,12 +94,12 @@ namespace Ixrero
         {
             get
             {
-                int atk = 0;
+                int pointIdx = 0;
                 List<Vector2> verticies = new List<Vector2>(totalPoints);
                 foreach (KeyValuePair<int, ColSimpleShape2D> subC in subCollisions)
                 {
-                    while (atk < subC.Key)
-                        verticies.Add(lineStrip[atk++]);
+                    while (pointIdx < subC.Key)
+                        verticies.Add(lineStrip[pointIdx++]);
 
                     subC.Value.type = ShapeType.Boundary;
                     Vector2[] subLS = subC.Value.LineStrip;
@@ -107,8 +107,8 @@ namespace Ixrero
                         verticies.Add(subLS[i]);
                     subC.Value.type = type;
                 }
-                while (atk < lineStrip.Count)
-                    verticies.Add(lineStrip[atk++]);
+                while (pointIdx < lineStrip.Count)
+                    verticies.Add(lineStrip[pointIdx++]);
 
                 if (type == ShapeType.Boundary == false)
                     verticies.Add(verticies[0]);
@@ -214,13 +214,13 @@ namespace Ixrero
             bool isNeg = crossVal < 0;
             for (int i = 1; i < lineStrip.Count; ++i)
             {
-                float _crossVal = ScalarCross(line, lineStrip[i] - lineStart);
+                float pointCrossVal = ScalarCross(line, lineStrip[i] - lineStart);
                 if (crossVal == 0)
                 {
-                    crossVal = _crossVal;
+                    crossVal = pointCrossVal;
                     isNeg = crossVal < 0;
                 }
-                if ((_crossVal < 0) != isNeg && _crossVal != 0)
+                if ((pointCrossVal < 0) != isNeg && pointCrossVal != 0)
                     return false;
             }
             return true;
@@ -351,8 +351,8 @@ namespace Ixrero
                 closed = closed && (newClosed == isClockWise);
 
                 ColSimpleShape2D subCollision;
-                bool subCL = subCollisions.TryGetValue(idx, out subCollision);
-                if (subCL)
+                bool hasSubCollision = subCollisions.TryGetValue(idx, out subCollision);
+                if (hasSubCollision)
                 {
                     Vector2 subProj;
                     bool subCollided = subCollision.Collision(point, out subProj, true);

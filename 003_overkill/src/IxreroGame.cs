@@ -57,7 +57,7 @@ namespace Ixrero
 
         AudioEngine audioEngine;
 
-        IRenderer m_hbgLogoRenderer = null;
+        IRenderer m_hbfLogoRenderer = null;
         IRoot m_hbfLogo = null;
 
         protected IxreroGame()
@@ -88,8 +88,8 @@ namespace Ixrero
 
         protected override void LoadContent()
         {
-            m_hbgLogoRenderer = new Renderer(this);
-            m_hbfLogo = SwfTemplate.LoadSwf(Path.Combine(Content.RootDirectory, "IxreroContent", "Ixrero_Logo_Animate_HBF.swf")).Create(m_hbgLogoRenderer);
+            m_hbfLogoRenderer = new Renderer(this);
+            m_hbfLogo = SwfTemplate.LoadSwf(Path.Combine(Content.RootDirectory, "IxreroContent", "Ixrero_Logo_Animate_HBF.swf")).Create(m_hbfLogoRenderer);
             base.LoadContent();
         }
 
@@ -143,7 +143,7 @@ namespace Ixrero
             else
             {
                 m_hbfLogo = null;
-                m_hbgLogoRenderer = null;
+                m_hbfLogoRenderer = null;
 
                 // Collect memory now, otherwise the game starts off janky!
                 // Force a gen 2 collection (clear all objects)

@@ -29,13 +29,13 @@ namespace Ixrero.Threading
 
     public sealed class DummyAsyncJob<ReturnValue> : AsyncJob<ReturnValue>
     {
-        public DummyAsyncJob(ReturnValue result, bool Completed, bool CompletedSynchonously, object asyncState) :
+        public DummyAsyncJob(ReturnValue result, bool Completed, bool CompletedSynchronously, object asyncState) :
             base(asyncState)
         {
             m_result = result;
             if (Completed)
             {
-                if (CompletedSynchonously)
+                if (CompletedSynchronously)
                     RunSynchronously();
                 else
                     Start();

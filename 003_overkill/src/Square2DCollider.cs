@@ -229,7 +229,6 @@ namespace Ixrero
         /// <summary> Internal, returns true if the point at idx lies on the convex portion of the shape </summary>
         bool IsOnOutside(int idx)
         {
-            int prev = Wrap(idx-1, 0, lineStrip.Count - 1);
             Vector2 line_begin = lineStrip[idx];
             for (int next = Wrap(idx + 1, 0, lineStrip.Count - 1); next != idx; next = Wrap(next + 1, 0, lineStrip.Count - 1))
                 if (AllPointsOnOneSide(line_begin, lineStrip[next]))

@@ -1868,9 +1868,9 @@ namespace GardaRix
                 String rotationString = node["rotation"].InnerText;
                 char[] delimiterChars = { ',' };
                 String[] rotation = rotationString.Split(delimiterChars);
-                data.rotation = new Vector3((float)(float)Convert.ToDecimal(rotation[0], System.Globalization.CultureInfo.InvariantCulture),
-                        (float)(float)Convert.ToDecimal(rotation[1], System.Globalization.CultureInfo.InvariantCulture),
-                        (float)(float)Convert.ToDecimal(rotation[2], System.Globalization.CultureInfo.InvariantCulture));
+                data.rotation = new Vector3((float)Convert.ToDecimal(rotation[0], System.Globalization.CultureInfo.InvariantCulture),
+                        (float)Convert.ToDecimal(rotation[1], System.Globalization.CultureInfo.InvariantCulture),
+                        (float)Convert.ToDecimal(rotation[2], System.Globalization.CultureInfo.InvariantCulture));
             }
             else
             {
@@ -1879,7 +1879,7 @@ namespace GardaRix
             if (node["scale"] != null)
             {
                 String scaleString = node["scale"].InnerText;
-                data.scale = (float)(float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
+                data.scale = (float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -1888,7 +1888,7 @@ namespace GardaRix
             if (node["force"] != null)
             {
                 String scaleString = node["force"].InnerText;
-                data.force = (float)(float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
+                data.force = (float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -1913,7 +1913,7 @@ namespace GardaRix
             if (node["rotationOffset"] != null)
             {
                 String rotOffsetString = node["rotationOffset"].InnerText;
-                data.rotationOffset = (float)(float)Convert.ToDecimal(rotOffsetString, System.Globalization.CultureInfo.InvariantCulture) / 180.0f * (float)Math.PI;
+                data.rotationOffset = (float)Convert.ToDecimal(rotOffsetString, System.Globalization.CultureInfo.InvariantCulture) / 180.0f * (float)Math.PI;
             }
             else
             {
@@ -1922,7 +1922,7 @@ namespace GardaRix
             if (node["rotationRadius"] != null)
             {
                 String rotRadiusString = node["rotationRadius"].InnerText;
-                data.rotationRadius = (float)(float)Convert.ToDecimal(rotRadiusString, System.Globalization.CultureInfo.InvariantCulture);
+                data.rotationRadius = (float)Convert.ToDecimal(rotRadiusString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -1931,7 +1931,7 @@ namespace GardaRix
             if (node["revolutionsPerSecond"] != null)
             {
                 String revolutionsString = node["revolutionsPerSecond"].InnerText;
-                data.revolutionPerSec = (float)(float)Convert.ToDecimal(revolutionsString, System.Globalization.CultureInfo.InvariantCulture);
+                data.revolutionPerSec = (float)Convert.ToDecimal(revolutionsString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -1940,7 +1940,7 @@ namespace GardaRix
             if (node["pulsePerSecond"] != null)
             {
                 String pulseString = node["pulsePerSecond"].InnerText;
-                data.pulsePerSec = (float)(float)Convert.ToDecimal(pulseString, System.Globalization.CultureInfo.InvariantCulture);
+                data.pulsePerSec = (float)Convert.ToDecimal(pulseString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -1957,7 +1957,7 @@ namespace GardaRix
             if (node["pulseOffset"] != null)
             {
                 String offsetString = node["pulseOffset"].InnerText;
-                data.pulseOffset = (float)(float)Convert.ToDecimal(offsetString, System.Globalization.CultureInfo.InvariantCulture);
+                data.pulseOffset = (float)Convert.ToDecimal(offsetString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -1966,7 +1966,7 @@ namespace GardaRix
             if (node["pulseWaveOffset"] != null)
             {
                 String offsetString = node["pulseWaveOffset"].InnerText;
-                data.pulseWaveOffset = (float)(float)Convert.ToDecimal(offsetString, System.Globalization.CultureInfo.InvariantCulture);
+                data.pulseWaveOffset = (float)Convert.ToDecimal(offsetString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -1975,7 +1975,7 @@ namespace GardaRix
             if (node["turnPerSecond"] != null)
             {
                 String turnString = node["turnPerSecond"].InnerText;
-                data.turnPerSec = (float)(float)Convert.ToDecimal(turnString, System.Globalization.CultureInfo.InvariantCulture);
+                data.turnPerSec = (float)Convert.ToDecimal(turnString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -1984,7 +1984,7 @@ namespace GardaRix
             if (node["turnOffset"] != null)
             {
                 String turnOffsetString = node["turnOffset"].InnerText;
-                data.turnOffset = (float)(float)Convert.ToDecimal(turnOffsetString, System.Globalization.CultureInfo.InvariantCulture);
+                data.turnOffset = (float)Convert.ToDecimal(turnOffsetString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -1994,7 +1994,7 @@ namespace GardaRix
             if (node["coneAngle"] != null)
             {
                 String valueString = node["coneAngle"].InnerText;
-                data.coneAngle = (float)(float)Convert.ToDecimal(valueString, System.Globalization.CultureInfo.InvariantCulture);
+                data.coneAngle = (float)Convert.ToDecimal(valueString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -2003,7 +2003,7 @@ namespace GardaRix
             if (node["pushForce"] != null)
             {
                 String valueString = node["pushForce"].InnerText;
-                data.pushForce = (float)(float)Convert.ToDecimal(valueString, System.Globalization.CultureInfo.InvariantCulture);
+                data.pushForce = (float)Convert.ToDecimal(valueString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -2021,7 +2021,7 @@ namespace GardaRix
             if (node["heatConstant"] != null)
             {
                 String turnString = node["heatConstant"].InnerText;
-                data.heatConstant = (float)(float)Convert.ToDecimal(turnString, System.Globalization.CultureInfo.InvariantCulture);
+                data.heatConstant = (float)Convert.ToDecimal(turnString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -2097,9 +2097,9 @@ namespace GardaRix
                 String rotationString = node["rotation"].InnerText;
                 char[] delimiterChars = { ',' };
                 String[] rotation = rotationString.Split(delimiterChars);
-                data.rotation = new Vector3((float)(float)Convert.ToDecimal(rotation[0], System.Globalization.CultureInfo.InvariantCulture),
-                        (float)(float)Convert.ToDecimal(rotation[1], System.Globalization.CultureInfo.InvariantCulture),
-                        (float)(float)Convert.ToDecimal(rotation[2], System.Globalization.CultureInfo.InvariantCulture));
+                data.rotation = new Vector3((float)Convert.ToDecimal(rotation[0], System.Globalization.CultureInfo.InvariantCulture),
+                        (float)Convert.ToDecimal(rotation[1], System.Globalization.CultureInfo.InvariantCulture),
+                        (float)Convert.ToDecimal(rotation[2], System.Globalization.CultureInfo.InvariantCulture));
             }
             else
             {
@@ -2108,7 +2108,7 @@ namespace GardaRix
             if (node["scale"] != null)
             {
                 String scaleString = node["scale"].InnerText;
-                data.scale = (float)(float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
+                data.scale = (float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -2118,7 +2118,7 @@ namespace GardaRix
             if (node["value"] != null)
             {
                 String valueString = node["value"].InnerText;
-                data.value = (float)(float)Convert.ToDecimal(valueString, System.Globalization.CultureInfo.InvariantCulture);
+                data.value = (float)Convert.ToDecimal(valueString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -2136,7 +2136,7 @@ namespace GardaRix
             if (node["rotationOffset"] != null)
             {
                 String rotOffsetString = node["rotationOffset"].InnerText;
-                data.rotationOffset = (float)(float)Convert.ToDecimal(rotOffsetString, System.Globalization.CultureInfo.InvariantCulture) / 180.0f * (float)Math.PI;
+                data.rotationOffset = (float)Convert.ToDecimal(rotOffsetString, System.Globalization.CultureInfo.InvariantCulture) / 180.0f * (float)Math.PI;
             }
             else
             {
@@ -2145,7 +2145,7 @@ namespace GardaRix
             if (node["rotationRadius"] != null)
             {
                 String rotRadiusString = node["rotationRadius"].InnerText;
-                data.rotationRadius = (float)(float)Convert.ToDecimal(rotRadiusString, System.Globalization.CultureInfo.InvariantCulture);
+                data.rotationRadius = (float)Convert.ToDecimal(rotRadiusString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -2154,7 +2154,7 @@ namespace GardaRix
             if (node["revolutionsPerSecond"] != null)
             {
                 String revolutionsString = node["revolutionsPerSecond"].InnerText;
-                data.revolutionPerSec = (float)(float)Convert.ToDecimal(revolutionsString, System.Globalization.CultureInfo.InvariantCulture);
+                data.revolutionPerSec = (float)Convert.ToDecimal(revolutionsString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -2249,9 +2249,9 @@ namespace GardaRix
                         String rotationString = node["rotation"].InnerText;
                         char[] delimiterChars = { ',' };
                         String[] rotation = rotationString.Split(delimiterChars);
-                        data.ship.start.rotation = new Vector3((float)(float)Convert.ToDecimal(rotation[0], System.Globalization.CultureInfo.InvariantCulture),
-                                (float)(float)Convert.ToDecimal(rotation[1], System.Globalization.CultureInfo.InvariantCulture),
-                                (float)(float)Convert.ToDecimal(rotation[2], System.Globalization.CultureInfo.InvariantCulture));
+                        data.ship.start.rotation = new Vector3((float)Convert.ToDecimal(rotation[0], System.Globalization.CultureInfo.InvariantCulture),
+                                (float)Convert.ToDecimal(rotation[1], System.Globalization.CultureInfo.InvariantCulture),
+                                (float)Convert.ToDecimal(rotation[2], System.Globalization.CultureInfo.InvariantCulture));
                     }
                     else
                     {
@@ -2260,7 +2260,7 @@ namespace GardaRix
                     if (node["scale"] != null)
                     {
                         String scaleString = node["scale"].InnerText;
-                        data.ship.start.scale = (float)(float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
+                        data.ship.start.scale = (float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -2269,7 +2269,7 @@ namespace GardaRix
                     if (node["force"] != null)
                     {
                         String scaleString = node["force"].InnerText;
-                        data.ship.start.force = (float)(float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
+                        data.ship.start.force = (float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -2306,9 +2306,9 @@ namespace GardaRix
                         String rotationString = node["rotation"].InnerText;
                         char[] delimiterChars = { ',' };
                         String[] rotation = rotationString.Split(delimiterChars);
-                        data.ship.end.rotation = new Vector3((float)(float)Convert.ToDecimal(rotation[0], System.Globalization.CultureInfo.InvariantCulture),
-                                (float)(float)Convert.ToDecimal(rotation[1], System.Globalization.CultureInfo.InvariantCulture),
-                                (float)(float)Convert.ToDecimal(rotation[2], System.Globalization.CultureInfo.InvariantCulture));
+                        data.ship.end.rotation = new Vector3((float)Convert.ToDecimal(rotation[0], System.Globalization.CultureInfo.InvariantCulture),
+                                (float)Convert.ToDecimal(rotation[1], System.Globalization.CultureInfo.InvariantCulture),
+                                (float)Convert.ToDecimal(rotation[2], System.Globalization.CultureInfo.InvariantCulture));
                     }
                     else
                     {
@@ -2317,7 +2317,7 @@ namespace GardaRix
                     if (node["scale"] != null)
                     {
                         String scaleString = node["scale"].InnerText;
-                        data.ship.end.scale = (float)(float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
+                        data.ship.end.scale = (float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -2326,7 +2326,7 @@ namespace GardaRix
                     if (node["force"] != null)
                     {
                         String scaleString = node["force"].InnerText;
-                        data.ship.end.force = (float)(float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
+                        data.ship.end.force = (float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -2360,9 +2360,9 @@ namespace GardaRix
                     String rotationString = node["rotation"].InnerText;
                     char[] delimiterChars = { ',' };
                     String[] rotation = rotationString.Split(delimiterChars);
-                    data.ship.rotation = new Vector3((float)(float)Convert.ToDecimal(rotation[0], System.Globalization.CultureInfo.InvariantCulture),
-                            (float)(float)Convert.ToDecimal(rotation[1], System.Globalization.CultureInfo.InvariantCulture),
-                            (float)(float)Convert.ToDecimal(rotation[2], System.Globalization.CultureInfo.InvariantCulture));
+                    data.ship.rotation = new Vector3((float)Convert.ToDecimal(rotation[0], System.Globalization.CultureInfo.InvariantCulture),
+                            (float)Convert.ToDecimal(rotation[1], System.Globalization.CultureInfo.InvariantCulture),
+                            (float)Convert.ToDecimal(rotation[2], System.Globalization.CultureInfo.InvariantCulture));
                 }
                 else
                 {
@@ -2371,7 +2371,7 @@ namespace GardaRix
                 if (node["scale"] != null)
                 {
                     String scaleString = node["scale"].InnerText;
-                    data.ship.scale = (float)(float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
+                    data.ship.scale = (float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2380,7 +2380,7 @@ namespace GardaRix
                 if (node["thrust"] != null)
                 {
                     String thrustString = node["thrust"].InnerText;
-                    data.ship.thrust = (float)(float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
+                    data.ship.thrust = (float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2389,7 +2389,7 @@ namespace GardaRix
                 if (node["turnSpeed"] != null)
                 {
                     String nodeValue = node["turnSpeed"].InnerText;
-                    data.ship.turningSpeed = (float)(float)Convert.ToDecimal(nodeValue, System.Globalization.CultureInfo.InvariantCulture);
+                    data.ship.turningSpeed = (float)Convert.ToDecimal(nodeValue, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2398,7 +2398,7 @@ namespace GardaRix
                 if (node["maxThrust"] != null)
                 {
                     String thrustString = node["maxThrust"].InnerText;
-                    data.ship.maxThrust = (float)(float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
+                    data.ship.maxThrust = (float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2407,7 +2407,7 @@ namespace GardaRix
                 if (node["startingFuel"] != null)
                 {
                     String thrustString = node["startingFuel"].InnerText;
-                    data.ship.startingFuel = (float)(float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
+                    data.ship.startingFuel = (float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2416,7 +2416,7 @@ namespace GardaRix
                 if (node["maxFuel"] != null)
                 {
                     String thrustString = node["maxFuel"].InnerText;
-                    data.ship.maxFuel = (float)(float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
+                    data.ship.maxFuel = (float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2425,7 +2425,7 @@ namespace GardaRix
                 if (node["burnRate"] != null)
                 {
                     String thrustString = node["burnRate"].InnerText;
-                    data.ship.burnRate = (float)(float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
+                    data.ship.burnRate = (float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2442,7 +2442,7 @@ namespace GardaRix
                 if (node["maxLaunch"] != null)
                 {
                     String thrustString = node["maxLaunch"].InnerText;
-                    data.ship.maxLaunch = (float)(float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
+                    data.ship.maxLaunch = (float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2451,7 +2451,7 @@ namespace GardaRix
                 if (node["air"] != null)
                 {
                     String thrustString = node["air"].InnerText;
-                    data.ship.maxAir = (float)(float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
+                    data.ship.maxAir = (float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2460,7 +2460,7 @@ namespace GardaRix
                 if (node["maxHeat"] != null)
                 {
                     String thrustString = node["maxHeat"].InnerText;
-                    data.ship.maxHeat = (float)(float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
+                    data.ship.maxHeat = (float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2469,7 +2469,7 @@ namespace GardaRix
                 if (node["coolingConstant"] != null)
                 {
                     String thrustString = node["coolingConstant"].InnerText;
-                    data.ship.cooling = (float)(float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
+                    data.ship.cooling = (float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2495,7 +2495,7 @@ namespace GardaRix
                 if (node["scale"] != null)
                 {
                     String scaleString = node["scale"].InnerText;
-                    data.background.scale = (float)(float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
+                    data.background.scale = (float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2596,7 +2596,7 @@ namespace GardaRix
 
             if (node["viewScale"] != null)
             {
-                data.viewScale = (float)(float)Convert.ToDecimal(node["viewScale"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
+                data.viewScale = (float)Convert.ToDecimal(node["viewScale"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -2604,7 +2604,7 @@ namespace GardaRix
             }
             if (node["moveScale"] != null)
             {
-                data.moveScale = (float)(float)Convert.ToDecimal(node["moveScale"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
+                data.moveScale = (float)Convert.ToDecimal(node["moveScale"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -2612,7 +2612,7 @@ namespace GardaRix
             }
             if (node["shipFocus"] != null)
             {
-                data.shipFocus = (float)(float)Convert.ToDecimal(node["shipFocus"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
+                data.shipFocus = (float)Convert.ToDecimal(node["shipFocus"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {

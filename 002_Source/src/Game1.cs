@@ -773,28 +773,28 @@ namespace GardaRix
             Microsoft.Xna.Framework.Storage.StorageDevice device = this.StorageDevice;
             if (device.IsConnected)
             {
-                StorageContainer container1;
+                StorageContainer container;
                 try
                 {
-                    container1 = device.OpenContainer("BlastOff");
+                    container = device.OpenContainer("BlastOff");
                 }
                 catch (Exception e)
                 {
                     System.Console.WriteLine("Unable To Open storage container: " + e.Message);
                     return;
                 }
-                string filePath = Path.Combine(container1.Path, "Save3.xml");
+                string filePath = Path.Combine(container.Path, "Save3.xml");
                 if (m_SIgamer != null)
                 {
-                    filePath = Path.Combine(container1.Path, m_SIgamer.Gamertag + "2.xml");
+                    filePath = Path.Combine(container.Path, m_SIgamer.Gamertag + "2.xml");
                 }
                 using (FileStream stream = System.IO.File.Open(filePath, FileMode.Create, FileAccess.Write))
                 {
                     System.Xml.Serialization.XmlSerializer xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(Game1.SaveData));
                     xmlSerializer.Serialize(stream, m_save);
                 }
-                container1.Dispose();
-                while (!container1.IsDisposed)
+                container.Dispose();
+                while (!container.IsDisposed)
                 {
                     System.Threading.Thread.Sleep(10);
                 }
@@ -883,8 +883,8 @@ namespace GardaRix
                     }
                 }
 
-                GamePadState test = GamePad.GetState(m_controll_Index);
-                if (!test.IsConnected && !Guide.IsVisible && !controllerDisconnected)
+                GamePadState padState = GamePad.GetState(m_controll_Index);
+                if (!padState.IsConnected && !Guide.IsVisible && !controllerDisconnected)
                 {
                     Guide.BeginShowMessageBox(m_controll_Index, "Warning", "Your game controller has been disconnected. Please reconnect your game controller", new string[] { "Ok" }, 0, MessageBoxIcon.Warning, null, null);
                     controllerDisconnected = true;
@@ -1887,8 +1887,8 @@ namespace GardaRix
             }
             if (node["force"] != null)
             {
-                String scaleString = node["force"].InnerText;
-                data.force = (float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
+                String forceString = node["force"].InnerText;
+                data.force = (float)Convert.ToDecimal(forceString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -2020,8 +2020,8 @@ namespace GardaRix
 
             if (node["heatConstant"] != null)
             {
-                String turnString = node["heatConstant"].InnerText;
-                data.heatConstant = (float)Convert.ToDecimal(turnString, System.Globalization.CultureInfo.InvariantCulture);
+                String heatString = node["heatConstant"].InnerText;
+                data.heatConstant = (float)Convert.ToDecimal(heatString, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -2268,8 +2268,8 @@ namespace GardaRix
                     }
                     if (node["force"] != null)
                     {
-                        String scaleString = node["force"].InnerText;
-                        data.ship.start.force = (float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
+                        String forceString = node["force"].InnerText;
+                        data.ship.start.force = (float)Convert.ToDecimal(forceString, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -2325,8 +2325,8 @@ namespace GardaRix
                     }
                     if (node["force"] != null)
                     {
-                        String scaleString = node["force"].InnerText;
-                        data.ship.end.force = (float)Convert.ToDecimal(scaleString, System.Globalization.CultureInfo.InvariantCulture);
+                        String forceString = node["force"].InnerText;
+                        data.ship.end.force = (float)Convert.ToDecimal(forceString, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -2406,8 +2406,8 @@ namespace GardaRix
                 }
                 if (node["startingFuel"] != null)
                 {
-                    String thrustString = node["startingFuel"].InnerText;
-                    data.ship.startingFuel = (float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
+                    String fuelString = node["startingFuel"].InnerText;
+                    data.ship.startingFuel = (float)Convert.ToDecimal(fuelString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2415,8 +2415,8 @@ namespace GardaRix
                 }
                 if (node["maxFuel"] != null)
                 {
-                    String thrustString = node["maxFuel"].InnerText;
-                    data.ship.maxFuel = (float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
+                    String maxFuelString = node["maxFuel"].InnerText;
+                    data.ship.maxFuel = (float)Convert.ToDecimal(maxFuelString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2424,8 +2424,8 @@ namespace GardaRix
                 }
                 if (node["burnRate"] != null)
                 {
-                    String thrustString = node["burnRate"].InnerText;
-                    data.ship.burnRate = (float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
+                    String burnRateString = node["burnRate"].InnerText;
+                    data.ship.burnRate = (float)Convert.ToDecimal(burnRateString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2441,8 +2441,8 @@ namespace GardaRix
                 }
                 if (node["maxLaunch"] != null)
                 {
-                    String thrustString = node["maxLaunch"].InnerText;
-                    data.ship.maxLaunch = (float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
+                    String launchString = node["maxLaunch"].InnerText;
+                    data.ship.maxLaunch = (float)Convert.ToDecimal(launchString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2450,8 +2450,8 @@ namespace GardaRix
                 }
                 if (node["air"] != null)
                 {
-                    String thrustString = node["air"].InnerText;
-                    data.ship.maxAir = (float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
+                    String airString = node["air"].InnerText;
+                    data.ship.maxAir = (float)Convert.ToDecimal(airString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2459,8 +2459,8 @@ namespace GardaRix
                 }
                 if (node["maxHeat"] != null)
                 {
-                    String thrustString = node["maxHeat"].InnerText;
-                    data.ship.maxHeat = (float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
+                    String heatString = node["maxHeat"].InnerText;
+                    data.ship.maxHeat = (float)Convert.ToDecimal(heatString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2468,8 +2468,8 @@ namespace GardaRix
                 }
                 if (node["coolingConstant"] != null)
                 {
-                    String thrustString = node["coolingConstant"].InnerText;
-                    data.ship.cooling = (float)Convert.ToDecimal(thrustString, System.Globalization.CultureInfo.InvariantCulture);
+                    String coolingString = node["coolingConstant"].InnerText;
+                    data.ship.cooling = (float)Convert.ToDecimal(coolingString, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -2725,9 +2725,9 @@ namespace GardaRix
             /* Create Player Ship */
             m_playerShip = new SpaceShip(this, data.ship);
             m_playerShip.SetRotation(this.oldRotation);
-            int val = 1;
+            int pointCount = 1;
             Vector3 averagePos = m_playerShip.m_Wormhole.GetPosition();
-            averagePos = averagePos + ((m_playerShip.m_startingPlanet.GetPosition() - averagePos) / (float)++val);
+            averagePos = averagePos + ((m_playerShip.m_startingPlanet.GetPosition() - averagePos) / (float)++pointCount);
             this.Components.Add(m_playerShip);
 
             /* Create all planet objects from data */
@@ -2758,7 +2758,7 @@ namespace GardaRix
                 }
                 m_PlanetList.Add(planet);
                 this.Components.Add(planet);
-                averagePos = averagePos + ((m_PlanetList[i].GetPosition() - averagePos) / (float)++val);
+                averagePos = averagePos + ((m_PlanetList[i].GetPosition() - averagePos) / (float)++pointCount);
             }
 
             for (int i = 0; i < data.astronaughtData.Length; i++)

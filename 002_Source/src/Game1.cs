@@ -653,8 +653,7 @@ namespace GardaRix
                         if (stream.Length > 0)
                         {
                             System.Xml.Serialization.XmlSerializer xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(Game1.SaveData));
-                            Game1.SaveData data = (Game1.SaveData)xmlSerializer.Deserialize(stream);
-                            m_save = data;
+                            m_save = (Game1.SaveData)xmlSerializer.Deserialize(stream);
                             container.Dispose();
                             while (!container.IsDisposed)
                             {
@@ -2037,8 +2036,7 @@ namespace GardaRix
                 }
                 tempNode = tempNode.NextSibling;
             }
-            int numPlanets = count;
-            data.planetData = new PlanetData[numPlanets];
+            data.planetData = new PlanetData[count];
             tempNode = node["planet"];
             count = 0;
             while (tempNode != null)
@@ -2062,8 +2060,7 @@ namespace GardaRix
                 tempNode = tempNode.NextSibling;
             }
 
-            int numAstronaughts = count;
-            data.astronaughtData = new AstronaughtData[numAstronaughts];
+            data.astronaughtData = new AstronaughtData[count];
             tempNode = node["astronaught"];
             count = 0;
             while (tempNode != null)
@@ -2537,8 +2534,7 @@ namespace GardaRix
                 node = node.NextSibling;
             }
 
-            int numPlanets = numNodes;
-            data.planetData = new PlanetData[numPlanets];
+            data.planetData = new PlanetData[numNodes];
 
             node = document["LevelData"];
             node = node["planet"];
@@ -2567,8 +2563,7 @@ namespace GardaRix
                 node = node.NextSibling;
             }
 
-            int numAstronaughts = numNodes;
-            data.astronaughtData = new AstronaughtData[numAstronaughts];
+            data.astronaughtData = new AstronaughtData[numNodes];
 
             node = document["LevelData"];
             node = node["astronaught"];

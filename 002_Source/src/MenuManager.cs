@@ -834,7 +834,7 @@ namespace GardaRix
                                     {
                                         ((Game1)base.Game).m_save.soundVolume = 255;
                                     }
-                                    soundCategory.SetVolume(MUS_MULTIPLIER * ((Game1)base.Game).m_save.soundVolume);
+                                    soundCategory.SetVolume(SFX_MULTIPLIER * ((Game1)base.Game).m_save.soundVolume);
 
                                     if (!sfxCue.IsPlaying)
                                     {
@@ -852,7 +852,7 @@ namespace GardaRix
                                     {
                                         ((Game1)base.Game).m_save.soundVolume = 0;
                                     }
-                                    soundCategory.SetVolume(MUS_MULTIPLIER * ((Game1)base.Game).m_save.soundVolume);
+                                    soundCategory.SetVolume(SFX_MULTIPLIER * ((Game1)base.Game).m_save.soundVolume);
 
 
 

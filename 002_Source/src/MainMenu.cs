@@ -79,14 +79,14 @@ namespace GardaRix
 
         MenuType m_menuType;
 
-        protected LevelRecord m_levelData2;
+        protected LevelRecord m_levelRecord;
 
         #endregion
 
         public MainMenu(Game game)
             : base(game)
         {
-            m_levelData2 = new LevelRecord();
+            m_levelRecord = new LevelRecord();
         }
 
         public override void Initialize()
@@ -210,7 +210,7 @@ namespace GardaRix
                     // load in the level data for each
                     while (node != null)
                     {
-                        Leaderboard.LoadHighScores(m_levelData2,
+                        Leaderboard.LoadHighScores(m_levelRecord,
                             Path.Combine(container.Path, "HighScores3.xml"),
                             Game,
                             node["Location"].InnerText, false);
@@ -228,8 +228,8 @@ namespace GardaRix
             }
             
             // Sort and clean up the list
-            m_levelData2.CleanOutDoublesAdditive();
-            m_levelData2.highScores.Sort();
+            m_levelRecord.CleanOutDoublesAdditive();
+            m_levelRecord.highScores.Sort();
         }
 
         protected void LoadXMLHighScoresTotal(string filename)
@@ -262,9 +262,9 @@ namespace GardaRix
                 node = node.NextSibling;
             }
 
-            m_levelData2.CleanOutDoublesAdditive();
-            m_levelData2.highScores.Sort();
-            m_levelData2.name = "All Time";
+            m_levelRecord.CleanOutDoublesAdditive();
+            m_levelRecord.highScores.Sort();
+            m_levelRecord.name = "All Time";
         }
 
         public override void Draw(GameTime gameTime)
@@ -313,16 +313,16 @@ namespace GardaRix
                     "-> ",
                     new Vector2(Game.Window.ClientBounds.Width * 0.08f, Game.Window.ClientBounds.Height * (0.2f+0.05f*m_currentSelection)), Color.White);
 
-                if (m_levelData2.name != null)
+                if (m_levelRecord.name != null)
                 {
                     spriteBatch.DrawString(
                         Game.Content.Load<SpriteFont>("EarsBoldITCBig"),
-                        m_levelData2.name.Replace(".xml", "") + " TOP 10",
+                        m_levelRecord.name.Replace(".xml", "") + " TOP 10",
                         new Vector2(Game.Window.ClientBounds.Width * 0.5f, Game.Window.ClientBounds.Height * 0.12f), Color.White);
                 }
 
                 float position = 0.37f;
-                for (int i2 = 0; i2 < m_levelData2.highScores.Count && i2 < 10; i2++ )
+                for (int i2 = 0; i2 < m_levelRecord.highScores.Count && i2 < 10; i2++ )
                 {
                     spriteBatch.DrawString(
                         Game.Content.Load<SpriteFont>("Courier New"),
@@ -331,12 +331,12 @@ namespace GardaRix
 
                     spriteBatch.DrawString(
                         Game.Content.Load<SpriteFont>("Courier New"),
-                        m_levelData2.highScores[i2].name,
+                        m_levelRecord.highScores[i2].name,
                         new Vector2(Game.Window.ClientBounds.Width * 0.65f, Game.Window.ClientBounds.Height * position), Color.White);
 
                     spriteBatch.DrawString(
                         Game.Content.Load<SpriteFont>("Courier New"),
-                        "" + (m_levelData2.highScores[i2].score),
+                        "" + (m_levelRecord.highScores[i2].score),
                         new Vector2(Game.Window.ClientBounds.Width * 0.85f, Game.Window.ClientBounds.Height * position), Color.White);
                     position += 0.05f;
                 }
@@ -464,10 +464,10 @@ namespace GardaRix
                 {
                     if (((Game1)Game).m_gameState == GameState.MainMenu)
                     {
-                        m_levelData2.highScores.Clear();
+                        m_levelRecord.highScores.Clear();
                         string path = Path.Combine(Game.Content.RootDirectory, "Menu\\" + m_levelData[m_currentSelection].Location);
                         LoadXMLHighScores(path);
-                        m_levelData2.name = m_levelData[m_currentSelection].Name;
+                        m_levelRecord.name = m_levelData[m_currentSelection].Name;
                     }
                     else
                     {
@@ -492,7 +492,7 @@ namespace GardaRix
 
                             if (success)
                             {
-                                Leaderboard.LoadHighScores(m_levelData2,
+                                Leaderboard.LoadHighScores(m_levelRecord,
                                     Path.Combine(container.Path, "HighScores3.xml"),
                                     Game,
                                     m_levelData[m_currentSelection].Location, true);
@@ -600,7 +600,7 @@ namespace GardaRix
 
             //Reload menu
             SpriteTexture = Game.Content.Load<Texture2D>("textures\\Menu");
-            m_levelData2.highScores.Clear();
+            m_levelRecord.highScores.Clear();
             string path = Path.Combine(Game.Content.RootDirectory, "Menu\\menu.xml");
             ((Game1)Game).m_gameState = GameState.MainMenu;
             LoadXMLData(path);

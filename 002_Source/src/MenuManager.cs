@@ -86,7 +86,7 @@ namespace GardaRix
         private string m_title;
         private bool m_loadNext;
 
-        protected LevelRecordTable m_levelData2;
+        protected LevelRecordTable m_levelRecords;
 
         public int m_selection;
 
@@ -102,7 +102,7 @@ namespace GardaRix
             m_enabled = false;
             m_visible = true;
             m_loadLevel = false;
-            m_levelData2 = new LevelRecordTable();
+            m_levelRecords = new LevelRecordTable();
         }
 
         public override void Initialize()
@@ -258,7 +258,7 @@ namespace GardaRix
 
                 if (complete)
                 {
-                    Leaderboard.LoadHighScoresAll(m_levelData2, System.IO.Path.Combine(mContainer.Path, "HighScores3.xml"), base.Game, "", true);
+                    Leaderboard.LoadHighScoresAll(m_levelRecords, System.IO.Path.Combine(mContainer.Path, "HighScores3.xml"), base.Game, "", true);
                     mContainer.Dispose();
 
                     while (!mContainer.IsDisposed)
@@ -284,7 +284,7 @@ namespace GardaRix
                 level_info.DisplayName = node["Name"].InnerText;
                 level_info.location = node["Location"].InnerText;
 
-                foreach (LevelRecord rec in m_levelData2.table)
+                foreach (LevelRecord rec in m_levelRecords.table)
                 {
                     if (level_info.location.Equals(rec.name))
                     {

@@ -33,35 +33,35 @@ namespace GardaRix
             {
                 if (child.Name.Equals("key"))
                 {
-                    if (((XmlNode) child.Attributes["name"]).Value.Equals("A"))
+                    if (child.Attributes["name"].Value.Equals("A"))
                     {
                         cheatCode.Add((int) Buttons.A);
                     }
-                    else if (((XmlNode) child.Attributes["name"]).Value.Equals("B"))
+                    else if (child.Attributes["name"].Value.Equals("B"))
                     {
                         cheatCode.Add((int) Buttons.B);
                     }
-                    else if (((XmlNode) child.Attributes["name"]).Value.Equals("X"))
+                    else if (child.Attributes["name"].Value.Equals("X"))
                     {
                         cheatCode.Add((int) Buttons.X);
                     }
-                    else if (((XmlNode)child.Attributes["name"]).Value.Equals("Y"))
+                    else if (child.Attributes["name"].Value.Equals("Y"))
                     {
                         cheatCode.Add((int) Buttons.Y);
                     }
-                    else if (((XmlNode)child.Attributes["name"]).Value.Equals("LS"))
+                    else if (child.Attributes["name"].Value.Equals("LS"))
                     {
                         cheatCode.Add((int)Buttons.LeftShoulder);
                     }
-                    else if (((XmlNode)child.Attributes["name"]).Value.Equals("RS"))
+                    else if (child.Attributes["name"].Value.Equals("RS"))
                     {
                         cheatCode.Add((int)Buttons.RightShoulder);
                     }
-                    else if (((XmlNode)child.Attributes["name"]).Value.Equals("Start"))
+                    else if (child.Attributes["name"].Value.Equals("Start"))
                     {
                         cheatCode.Add((int)Buttons.Start);
                     }
-                    else if (((XmlNode)child.Attributes["name"]).Value.Equals("Back"))
+                    else if (child.Attributes["name"].Value.Equals("Back"))
                     {
                         cheatCode.Add((int)Buttons.Back);
                     }
@@ -75,19 +75,19 @@ namespace GardaRix
             child = node["action"];
             if (child != null)
             {
-                if (((XmlNode)child.Attributes["name"]).Value.Equals("UnlockEasy"))
+                if (child.Attributes["name"].Value.Equals("UnlockEasy"))
                 {
                     m_action = 0;
                 }
-                else if (((XmlNode)child.Attributes["name"]).Value.Equals("UnlockMedium"))
+                else if (child.Attributes["name"].Value.Equals("UnlockMedium"))
                 {
                     m_action = 1;
                 }
-                else if (((XmlNode)child.Attributes["name"]).Value.Equals("UnlockHard"))
+                else if (child.Attributes["name"].Value.Equals("UnlockHard"))
                 {
                     m_action = 2;
                 }
-                else if (((XmlNode)child.Attributes["name"]).Value.Equals("UnlockInsane"))
+                else if (child.Attributes["name"].Value.Equals("UnlockInsane"))
                 {
                     m_action = 3;
                 }

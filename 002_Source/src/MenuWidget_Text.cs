@@ -55,35 +55,35 @@ namespace GardaRix
                     case "message":
                         if (childnode.Attributes["font"] != null)
                         {
-                            m_font = game.Content.Load<SpriteFont>(((XmlNode)childnode.Attributes["font"]).Value);
+                            m_font = game.Content.Load<SpriteFont>(childnode.Attributes["font"].Value);
                         }
                         if (childnode.Attributes["x"] != null)
                         {
-                            if (String.Compare("center", ((XmlNode)childnode.Attributes["x"]).Value) == 0)
+                            if (String.Compare("center", childnode.Attributes["x"].Value) == 0)
                             {
                                 m_pos.X = game.GraphicsDevice.Viewport.Width / 2;
                                 m_alignment = Alignment.Center;
                             }
                             else
                             {
-                                m_pos.X = float.Parse(((XmlNode)childnode.Attributes["x"]).Value, CultureInfo.InvariantCulture);
+                                m_pos.X = float.Parse(childnode.Attributes["x"].Value, CultureInfo.InvariantCulture);
                             }
                         }
                         if (childnode.Attributes["y"] != null)
                         {
-                            m_pos.Y = float.Parse(((XmlNode)childnode.Attributes["y"]).Value, CultureInfo.InvariantCulture);
+                            m_pos.Y = float.Parse(childnode.Attributes["y"].Value, CultureInfo.InvariantCulture);
                         }
                         if (childnode.Attributes["scale"] != null)
                         {
-                            m_scale = float.Parse(((XmlNode)childnode.Attributes["scale"]).Value, CultureInfo.InvariantCulture);
+                            m_scale = float.Parse(childnode.Attributes["scale"].Value, CultureInfo.InvariantCulture);
                         }
                         if (childnode.Attributes["text"] != null)
                         {
-                            m_message = ((XmlNode)childnode.Attributes["text"]).Value;
+                            m_message = childnode.Attributes["text"].Value;
                         }
                         if (childnode.Attributes["colour"] != null)
                         {
-                            switch (((XmlNode)childnode.Attributes["colour"]).Value)
+                            switch (childnode.Attributes["colour"].Value)
                             {
                                 case "White":
                                     m_colour = Color.White;
@@ -111,7 +111,7 @@ namespace GardaRix
                         // define alignment
                         if (childnode.Attributes["align"] != null)
                         {
-                            switch (((XmlNode)childnode.Attributes["align"]).Value)
+                            switch (childnode.Attributes["align"].Value)
                             {
                                 case "left":
                                     m_alignment = Alignment.Left;
@@ -128,15 +128,15 @@ namespace GardaRix
                         // handle colour in 255 value format
                         if (childnode.Attributes["r"] != null)
                         {
-                            m_red = Convert.ToByte(((XmlNode)childnode.Attributes["r"]).Value); m_rgb = true;
+                            m_red = Convert.ToByte(childnode.Attributes["r"].Value); m_rgb = true;
                         }
                         if (childnode.Attributes["g"] != null)
                         {
-                            m_green = Convert.ToByte(((XmlNode)childnode.Attributes["g"]).Value); m_rgb = true;
+                            m_green = Convert.ToByte(childnode.Attributes["g"].Value); m_rgb = true;
                         }
                         if (childnode.Attributes["b"] != null)
                         {
-                            m_blue = Convert.ToByte(((XmlNode)childnode.Attributes["b"]).Value); m_rgb = true;
+                            m_blue = Convert.ToByte(childnode.Attributes["b"].Value); m_rgb = true;
                         }
                         if (m_rgb)
                         {

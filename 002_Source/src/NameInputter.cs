@@ -100,7 +100,7 @@ namespace GardaRix
             SignedInGamer gamer = ((Game1)m_game).m_SIgamer;
             if (gamer != null)
             {
-                return (gamer as Gamer).Gamertag;
+                return gamer.Gamertag;
             }
             else
             {
@@ -113,7 +113,7 @@ namespace GardaRix
             SignedInGamer gamer = ((Game1)m_game).m_SIgamer;
             if (gamer != null)
             {
-                spriteBatch.DrawString(font, (gamer as Gamer).Gamertag, pos, Color.Goldenrod);
+                spriteBatch.DrawString(font, gamer.Gamertag, pos, Color.Goldenrod);
             }
             else
             {

@@ -69,21 +69,21 @@ namespace GardaRix
 
         void AutoComplete()
         {
-            bool b;
+            bool matches;
             int i;
 
             foreach (ScoreRecord record in highScores.highScores)
             {
-                b = true;
+                matches = true;
                 for (i = 0; i <= m_cursor; i++)
                 {
                     if (record.name[i] != m_name[i])
                     {
-                        b = false;
+                        matches = false;
                         break;
                     }
                 }
-                if (b)
+                if (matches)
                 {
                     for (; i < 5; i++)
                     {

@@ -955,13 +955,13 @@ namespace GardaRix
                                 float alpha = Math.Min(900000 / direction.LengthSquared(), 1.0f);
                                 cameraPosition += (target - cameraPosition) * alpha;
                                 cameraPosition.Z = startCameraPosition.Z;
-                                Vector3 temp = cameraPosition - startCameraPosition;
-                                temp.Z = 0;
-                                if (m_hud != null && temp.Length() > m_hud.ScreenHeight * m_currentLevel.moveScale)
+                                Vector3 offset = cameraPosition - startCameraPosition;
+                                offset.Z = 0;
+                                if (m_hud != null && offset.Length() > m_hud.ScreenHeight * m_currentLevel.moveScale)
                                 {
-                                    temp.Normalize();
-                                    temp *= m_hud.ScreenHeight * m_currentLevel.moveScale;
-                                    cameraPosition = startCameraPosition + temp;
+                                    offset.Normalize();
+                                    offset *= m_hud.ScreenHeight * m_currentLevel.moveScale;
+                                    cameraPosition = startCameraPosition + offset;
                                 }
                             }
                             else if (m_playerShip.Dead)

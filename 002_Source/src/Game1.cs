@@ -2765,82 +2765,82 @@ namespace GardaRix
 
             Vector3 min = m_playerShip.m_startingPlanet.GetPosition();
             Vector3 max = m_playerShip.m_startingPlanet.GetPosition();
-            Vector3 val2 = m_playerShip.m_startingPlanet.GetPosition();
+            Vector3 objectPos = m_playerShip.m_startingPlanet.GetPosition();
 
-            if (min.X > val2.X - m_playerShip.m_startingPlanet.GetCollisionRadius())
+            if (min.X > objectPos.X - m_playerShip.m_startingPlanet.GetCollisionRadius())
             {
-                min.X = val2.X - m_playerShip.m_startingPlanet.GetCollisionRadius();
+                min.X = objectPos.X - m_playerShip.m_startingPlanet.GetCollisionRadius();
             }
-            if (max.X < val2.X + m_playerShip.m_startingPlanet.GetCollisionRadius())
+            if (max.X < objectPos.X + m_playerShip.m_startingPlanet.GetCollisionRadius())
             {
-                max.X = val2.X + m_playerShip.m_startingPlanet.GetCollisionRadius();
+                max.X = objectPos.X + m_playerShip.m_startingPlanet.GetCollisionRadius();
             }
-            if (min.Y > val2.Y - m_playerShip.m_startingPlanet.GetCollisionRadius())
+            if (min.Y > objectPos.Y - m_playerShip.m_startingPlanet.GetCollisionRadius())
             {
-                min.Y = val2.Y - m_playerShip.m_startingPlanet.GetCollisionRadius();
+                min.Y = objectPos.Y - m_playerShip.m_startingPlanet.GetCollisionRadius();
             }
-            if (max.Y < val2.Y + m_playerShip.m_startingPlanet.GetCollisionRadius())
+            if (max.Y < objectPos.Y + m_playerShip.m_startingPlanet.GetCollisionRadius())
             {
-                max.Y = val2.Y + m_playerShip.m_startingPlanet.GetCollisionRadius();
+                max.Y = objectPos.Y + m_playerShip.m_startingPlanet.GetCollisionRadius();
             }
 
-            val2 = m_playerShip.m_Wormhole.GetPosition();
-            if (min.X > val2.X - m_playerShip.m_Wormhole.GetCollisionRadius())
+            objectPos = m_playerShip.m_Wormhole.GetPosition();
+            if (min.X > objectPos.X - m_playerShip.m_Wormhole.GetCollisionRadius())
             {
-                min.X = val2.X - m_playerShip.m_Wormhole.GetCollisionRadius();
+                min.X = objectPos.X - m_playerShip.m_Wormhole.GetCollisionRadius();
             }
-            if (max.X < val2.X + m_playerShip.m_Wormhole.GetCollisionRadius())
+            if (max.X < objectPos.X + m_playerShip.m_Wormhole.GetCollisionRadius())
             {
-                max.X = val2.X + m_playerShip.m_Wormhole.GetCollisionRadius();
+                max.X = objectPos.X + m_playerShip.m_Wormhole.GetCollisionRadius();
             }
-            if (min.Y > val2.Y - m_playerShip.m_Wormhole.GetCollisionRadius())
+            if (min.Y > objectPos.Y - m_playerShip.m_Wormhole.GetCollisionRadius())
             {
-                min.Y = val2.Y - m_playerShip.m_Wormhole.GetCollisionRadius();
+                min.Y = objectPos.Y - m_playerShip.m_Wormhole.GetCollisionRadius();
             }
-            if (max.Y < val2.Y + m_playerShip.m_Wormhole.GetCollisionRadius())
+            if (max.Y < objectPos.Y + m_playerShip.m_Wormhole.GetCollisionRadius())
             {
-                max.Y = val2.Y + m_playerShip.m_Wormhole.GetCollisionRadius();
+                max.Y = objectPos.Y + m_playerShip.m_Wormhole.GetCollisionRadius();
             }
 
             for (int i = 0; i < m_PlanetList.Count; i++)
             {
-                val2 = m_PlanetList[i].GetPosition();
-                if (min.X > val2.X - m_PlanetList[i].GetCollisionRadius() - m_PlanetList[i].RotationRadius)
+                objectPos = m_PlanetList[i].GetPosition();
+                if (min.X > objectPos.X - m_PlanetList[i].GetCollisionRadius() - m_PlanetList[i].RotationRadius)
                 {
-                    min.X = val2.X - m_PlanetList[i].GetCollisionRadius() - m_PlanetList[i].RotationRadius;
+                    min.X = objectPos.X - m_PlanetList[i].GetCollisionRadius() - m_PlanetList[i].RotationRadius;
                 }
-                if (max.X < val2.X + m_PlanetList[i].GetCollisionRadius() + m_PlanetList[i].RotationRadius)
+                if (max.X < objectPos.X + m_PlanetList[i].GetCollisionRadius() + m_PlanetList[i].RotationRadius)
                 {
-                    max.X = val2.X + m_PlanetList[i].GetCollisionRadius() + m_PlanetList[i].RotationRadius;
+                    max.X = objectPos.X + m_PlanetList[i].GetCollisionRadius() + m_PlanetList[i].RotationRadius;
                 }
-                if (min.Y > val2.Y - m_PlanetList[i].GetCollisionRadius() - m_PlanetList[i].RotationRadius)
+                if (min.Y > objectPos.Y - m_PlanetList[i].GetCollisionRadius() - m_PlanetList[i].RotationRadius)
                 {
-                    min.Y = val2.Y - m_PlanetList[i].GetCollisionRadius() - m_PlanetList[i].RotationRadius;
+                    min.Y = objectPos.Y - m_PlanetList[i].GetCollisionRadius() - m_PlanetList[i].RotationRadius;
                 }
-                if (max.Y < val2.Y + m_PlanetList[i].GetCollisionRadius() + m_PlanetList[i].RotationRadius)
+                if (max.Y < objectPos.Y + m_PlanetList[i].GetCollisionRadius() + m_PlanetList[i].RotationRadius)
                 {
-                    max.Y = val2.Y + m_PlanetList[i].GetCollisionRadius() + m_PlanetList[i].RotationRadius;
+                    max.Y = objectPos.Y + m_PlanetList[i].GetCollisionRadius() + m_PlanetList[i].RotationRadius;
                 }
             }
 
             for (int i = 0; i < m_AstronaughtList.Count; i++)
             {
-                val2 = m_AstronaughtList[i].GetPosition();
-                if (min.X > val2.X - m_AstronaughtList[i].GetCollisionRadius() - m_AstronaughtList[i].RotationRadius)
+                objectPos = m_AstronaughtList[i].GetPosition();
+                if (min.X > objectPos.X - m_AstronaughtList[i].GetCollisionRadius() - m_AstronaughtList[i].RotationRadius)
                 {
-                    min.X = val2.X - m_AstronaughtList[i].GetCollisionRadius() - m_AstronaughtList[i].RotationRadius;
+                    min.X = objectPos.X - m_AstronaughtList[i].GetCollisionRadius() - m_AstronaughtList[i].RotationRadius;
                 }
-                if (max.X < val2.X + m_AstronaughtList[i].GetCollisionRadius() + m_AstronaughtList[i].RotationRadius)
+                if (max.X < objectPos.X + m_AstronaughtList[i].GetCollisionRadius() + m_AstronaughtList[i].RotationRadius)
                 {
-                    max.X = val2.X + m_AstronaughtList[i].GetCollisionRadius() + m_AstronaughtList[i].RotationRadius;
+                    max.X = objectPos.X + m_AstronaughtList[i].GetCollisionRadius() + m_AstronaughtList[i].RotationRadius;
                 }
-                if (min.Y > val2.Y - m_AstronaughtList[i].GetCollisionRadius() - m_AstronaughtList[i].RotationRadius)
+                if (min.Y > objectPos.Y - m_AstronaughtList[i].GetCollisionRadius() - m_AstronaughtList[i].RotationRadius)
                 {
-                    min.Y = val2.Y - m_AstronaughtList[i].GetCollisionRadius() - m_AstronaughtList[i].RotationRadius;
+                    min.Y = objectPos.Y - m_AstronaughtList[i].GetCollisionRadius() - m_AstronaughtList[i].RotationRadius;
                 }
-                if (max.Y < val2.Y + m_AstronaughtList[i].GetCollisionRadius() + m_AstronaughtList[i].RotationRadius)
+                if (max.Y < objectPos.Y + m_AstronaughtList[i].GetCollisionRadius() + m_AstronaughtList[i].RotationRadius)
                 {
-                    max.Y = val2.Y + m_AstronaughtList[i].GetCollisionRadius() + m_AstronaughtList[i].RotationRadius;
+                    max.Y = objectPos.Y + m_AstronaughtList[i].GetCollisionRadius() + m_AstronaughtList[i].RotationRadius;
                 }
             }
             averagePos = (max + min) / 2;

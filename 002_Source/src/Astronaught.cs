@@ -68,8 +68,8 @@ namespace GardaRix
             elapsedTimeInSec = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
             if (((Game1)Game).speedUp)
                 elapsedTimeInSec *= 4;
-            m_rot.Y += (float)(elapsedTimeInSec)*MathHelper.ToRadians(.01f);
-            m_rot.Z += (float)(elapsedTimeInSec)*MathHelper.ToRadians(.02f);
+            m_rot.Y += elapsedTimeInSec*MathHelper.ToRadians(.01f);
+            m_rot.Z += elapsedTimeInSec*MathHelper.ToRadians(.02f);
 
             base.Update(gameTime);
         }
@@ -96,7 +96,7 @@ namespace GardaRix
                         Vector3.Up
                     ) ;
                     effect.Projection = Matrix.CreatePerspectiveFieldOfView(
-                        MathHelper.ToRadians(45.0f), (float)((Game1)Game).aspectRatio,
+                        MathHelper.ToRadians(45.0f), ((Game1)Game).aspectRatio,
                         1.0f, 10000.0f);
                 }
                 // Draw the mesh, using the effects set above.

@@ -355,7 +355,7 @@ namespace GardaRix
             posx = m_game.GraphicsDevice.Viewport.Width / 2 - 320;
             dest = new Rectangle(posx, m_destMissionComplete.Y + FUEL_AIR_BAR_ADJUST2 + 100, 320, (int)(m_air.Height / HEIGHT_DIVISOR));
             barDest = new Rectangle(dest.X + BAR_XPOS, dest.Y + BAR_YPOS, BAR_WIDTH, BAR_HEIGHT);
-            barDest.Width = (int)m_sizeAir;
+            barDest.Width = m_sizeAir;
             float air = m_sizeAir / (float)BAR_WIDTH;
             air = (float)Math.Round(air, 2);
             source = new Rectangle(0, 0, (int)(m_airBar.Width * air), m_airBar.Height);
@@ -399,9 +399,9 @@ namespace GardaRix
                     if ( (((Game1)base.Game).GetLevelBrick() & ((Game1)base.Game).currentLvl) <= 0 )
                     {
                         m_batch.Draw(m_brickStar, dest, null, Color.White);
-                        dest.Y += (S_STAR_SIZE_X - (int)m_font2.LineSpacing);
+                        dest.Y += (S_STAR_SIZE_X - m_font2.LineSpacing);
                         Draw(m_font2, "Brick Star", dest.X + (m_game.GraphicsDevice.Viewport.Width * 0.1f), dest.Y, Color.Orange);
-                        Draw(m_font2, "Awarded", dest.X + (m_game.GraphicsDevice.Viewport.Width * 0.1f), dest.Y + (int)m_font2.LineSpacing, Color.Orange);
+                        Draw(m_font2, "Awarded", dest.X + (m_game.GraphicsDevice.Viewport.Width * 0.1f), dest.Y + m_font2.LineSpacing, Color.Orange);
 
                         if (m_sound_played == false)
                         {
@@ -417,7 +417,7 @@ namespace GardaRix
                         if ((((Game1)base.Game).GetLevelGold() & ((Game1)base.Game).currentLvl) > 0)
                         {
                             Vector2 size = m_font2.MeasureString("Brick Star At");
-                            dest.Y += (S_STAR_SIZE_X - (int)m_font2.LineSpacing);
+                            dest.Y += (S_STAR_SIZE_X - m_font2.LineSpacing);
                             Draw(m_font2, "Brick Star At", (m_game.GraphicsDevice.Viewport.Width * 0.5f) - size.X / 2, dest.Y, Color.Gold);
 
                             size = m_font2.MeasureString(((Game1)base.Game).m_currentLevel.Scores.brickedScore.ToString());
@@ -426,9 +426,9 @@ namespace GardaRix
                         else
                         {
                             m_batch.Draw(m_goldStar, dest, null, Color.White);
-                            dest.Y += (50 - (int)m_font2.LineSpacing);
+                            dest.Y += (50 - m_font2.LineSpacing);
                             Draw(m_font2, "Gold Star", dest.X + (m_game.GraphicsDevice.Viewport.Width * 0.1f), dest.Y, Color.Gold);
-                            Draw(m_font2, "Awarded", dest.X + (m_game.GraphicsDevice.Viewport.Width * 0.1f), dest.Y + (int)m_font2.LineSpacing, Color.Gold);
+                            Draw(m_font2, "Awarded", dest.X + (m_game.GraphicsDevice.Viewport.Width * 0.1f), dest.Y + m_font2.LineSpacing, Color.Gold);
 
                             if (m_sound_played == false)
                             {
@@ -444,7 +444,7 @@ namespace GardaRix
                             if ((((Game1)base.Game).GetLevelGold() & ((Game1)base.Game).currentLvl) > 0)
                             {
                                 Vector2 size = m_font2.MeasureString("Brick Star At");
-                                dest.Y += (S_STAR_SIZE_X - (int)m_font2.LineSpacing);
+                                dest.Y += (S_STAR_SIZE_X - m_font2.LineSpacing);
                                 Draw(m_font2, "Brick Star At", (m_game.GraphicsDevice.Viewport.Width * 0.5f) - size.X / 2, dest.Y, Color.Gold);
 
                                 size = m_font2.MeasureString(((Game1)base.Game).m_currentLevel.Scores.brickedScore.ToString());
@@ -466,7 +466,7 @@ namespace GardaRix
                                 if (m_total >= bronzeScore)
                                 {
                                     Vector2 size = m_font2.MeasureString("New High Score");
-                                    dest.Y += (S_STAR_SIZE_X - (int)m_font2.LineSpacing);
+                                    dest.Y += (S_STAR_SIZE_X - m_font2.LineSpacing);
                                     Draw(m_font2, "New High Score", (m_game.GraphicsDevice.Viewport.Width * 0.5f) - size.X / 2, dest.Y, Color.Silver);
                                 }
                             }
@@ -474,9 +474,9 @@ namespace GardaRix
                         else
                         {
                             m_batch.Draw(m_silverStar, dest, null, Color.White);
-                            dest.Y += (50 - (int)m_font2.LineSpacing);
+                            dest.Y += (50 - m_font2.LineSpacing);
                             Draw(m_font2, "Silver Star", dest.X + (m_game.GraphicsDevice.Viewport.Width * 0.1f), dest.Y, Color.Silver);
-                            Draw(m_font2, "Awarded", dest.X + (m_game.GraphicsDevice.Viewport.Width * 0.1f), dest.Y + (int)m_font2.LineSpacing, Color.Silver);
+                            Draw(m_font2, "Awarded", dest.X + (m_game.GraphicsDevice.Viewport.Width * 0.1f), dest.Y + m_font2.LineSpacing, Color.Silver);
 
                             if (m_sound_played == false)
                             {

@@ -113,7 +113,7 @@ namespace GardaRix
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
             Vector2 FuelStart = new Vector2(TitleSafe.Left, TitleSafe.Top);
-            float Percent = ((Game1)(Game1)base.Game).m_playerShip.m_Fuel / ((Game1)(Game1)base.Game).m_playerShip.m_MaxFuel;
+            float Percent = ((Game1)base.Game).m_playerShip.m_Fuel / ((Game1)base.Game).m_playerShip.m_MaxFuel;
             Percent = (float)Math.Round(Percent, 2);
 
             Rectangle dest1 = new Rectangle((int)(TitleSafe.Width * 0.111 + TitleSafe.Width * 0.2325 * (1 - Percent)), (int)(TitleSafe.Height * 0.9255), (int)(TitleSafe.Width * 0.2325 * Percent), (int)(TitleSafe.Height * 0.03));
@@ -125,10 +125,10 @@ namespace GardaRix
 
             spriteBatch.Draw(SpriteTexture, dest, Color.White);
 
-            if (((Game1)(Game1)base.Game).m_playerShip.m_launched)
+            if (((Game1)base.Game).m_playerShip.m_launched)
             {
                 old_power = new_old_power;
-                Percent = ((Game1)(Game1)base.Game).m_playerShip.m_Air / ((Game1)(Game1)base.Game).m_playerShip.m_MaxAir;
+                Percent = ((Game1)base.Game).m_playerShip.m_Air / ((Game1)base.Game).m_playerShip.m_MaxAir;
                 Percent = (float)Math.Round(Percent, 2);
                 Rectangle dest2 = new Rectangle((int)(TitleSafe.Width * 0.6565), (int)(TitleSafe.Height * 0.9255), (int)(TitleSafe.Width * 0.2325 * Percent), (int)(TitleSafe.Height * 0.03));
                 Rectangle sourceRectangle2 = new Rectangle(0, 0, (int)(FuelTexture.Width * Percent), FuelTexture.Height);
@@ -140,7 +140,7 @@ namespace GardaRix
             }
             else
             {
-                Percent = ((Game1)(Game1)base.Game).m_playerShip.m_LaunchPower / ((Game1)(Game1)base.Game).m_playerShip.m_MaxLaunchPower;
+                Percent = ((Game1)base.Game).m_playerShip.m_LaunchPower / ((Game1)base.Game).m_playerShip.m_MaxLaunchPower;
                 Percent = (float)Math.Round(Percent, 2);
 
                 new_old_power = Percent;
@@ -176,14 +176,14 @@ namespace GardaRix
             spriteBatch.DrawString(Game.Content.Load<SpriteFont>("SpriteFont1"), "Heat : " + ((Game1)Game).m_playerShip.m_currentHeat, new Vector2(0, 150), Color.White);
             spriteBatch.DrawString(Game.Content.Load<SpriteFont>("SpriteFont1"), "Position : " + ((Game1)Game).m_playerShip.GetPosition(), new Vector2(0, 180), Color.White);
             }
-            Vector3 screenPos = ((Game1)(Game1)base.Game).cameraPosition;
+            Vector3 screenPos = ((Game1)base.Game).cameraPosition;
             screenPos.Z = 0;
 
-            Vector3 direction = ((Game1)(Game1)base.Game).m_playerShip.GetPosition() - screenPos;
+            Vector3 direction = ((Game1)base.Game).m_playerShip.GetPosition() - screenPos;
 
             if (Math.Abs(direction.X) > screenWidth || Math.Abs(direction.Y) > screenHeight)
             {
-                if (((Game1)(Game1)base.Game).m_playerShip.Dead == false)
+                if (((Game1)base.Game).m_playerShip.Dead == false)
                 {
                     float x = 0;
                     float y = 0;
@@ -226,7 +226,7 @@ namespace GardaRix
 
                     dest = new Rectangle((int)(TitleSafe.Width * (x + 0.002)), (int)(TitleSafe.Height * (y + 0.002)), (int)(TitleSafe.Width * 0.04), (int)(TitleSafe.Width * 0.04));
 
-                    spriteBatch.Draw(AstroTexture, dest, null, Color.White, -((Game1)(Game1)base.Game).m_playerShip.GetRotation().Z, new Vector2(32, 32), SpriteEffects.None, 0);
+                    spriteBatch.Draw(AstroTexture, dest, null, Color.White, -((Game1)base.Game).m_playerShip.GetRotation().Z, new Vector2(32, 32), SpriteEffects.None, 0);
 
                     SpriteFont TargetDIst = base.Game.Content.Load<SpriteFont>("EarsBoldITC");
                     string DTar = string.Format("{0:F0}", length / 100) ?? "";

@@ -423,7 +423,7 @@ namespace GardaRix
         protected void UpdateForces(GameTime gameTime)
         {
 
-            if (((GameComponent)m_Wormhole).Enabled == true)
+            if (m_Wormhole.Enabled == true)
             {
                 Vector3 direction = m_Wormhole.GetPosition() - m_position;
                 float dist = direction.LengthSquared();

@@ -206,7 +206,7 @@ namespace GardaRix
 
                     for (int j = 0; j < i; j++)
                     {
-                        stuff &= (float)(nebulasPos[ i ] - nebulasPos[ j ]).Length() > 1500.0f;
+                        stuff &= (nebulasPos[ i ] - nebulasPos[ j ]).Length() > 1500.0f;
 
                     }
                 }

@@ -426,7 +426,7 @@ namespace GardaRix
                         else
                         {
                             m_batch.Draw(m_goldStar, dest, null, Color.White);
-                            dest.Y += (50 - m_font2.LineSpacing);
+                            dest.Y += (S_STAR_SIZE_X - m_font2.LineSpacing);
                             Draw(m_font2, "Gold Star", dest.X + (m_game.GraphicsDevice.Viewport.Width * 0.1f), dest.Y, Color.Gold);
                             Draw(m_font2, "Awarded", dest.X + (m_game.GraphicsDevice.Viewport.Width * 0.1f), dest.Y + m_font2.LineSpacing, Color.Gold);
 
@@ -474,7 +474,7 @@ namespace GardaRix
                         else
                         {
                             m_batch.Draw(m_silverStar, dest, null, Color.White);
-                            dest.Y += (50 - m_font2.LineSpacing);
+                            dest.Y += (S_STAR_SIZE_X - m_font2.LineSpacing);
                             Draw(m_font2, "Silver Star", dest.X + (m_game.GraphicsDevice.Viewport.Width * 0.1f), dest.Y, Color.Silver);
                             Draw(m_font2, "Awarded", dest.X + (m_game.GraphicsDevice.Viewport.Width * 0.1f), dest.Y + m_font2.LineSpacing, Color.Silver);
 

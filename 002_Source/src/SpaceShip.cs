@@ -712,7 +712,7 @@ namespace GardaRix
         {
 
             //not 0 because  start of level we crash into the planet
-            if (m_resetTimer == 0.25f)
+            if (m_resetTimer == MAXRESETTIME)
                 return;
 
             IGraphicsDeviceService service = (IGraphicsDeviceService)Game.Services.GetService(typeof(IGraphicsDeviceService));

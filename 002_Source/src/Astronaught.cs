@@ -53,10 +53,10 @@ namespace GardaRix
         {
 
 
-            float elapsedTimeInSec = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
             if (((Game1)Game).speedUp)
-                elapsedTimeInSec *= 4;
-            m_time += elapsedTimeInSec;
+                elapsed *= 4;
+            m_time += elapsed;
 
             Vector3 vec = new Vector3((float)Math.Sin(m_time * Math.PI * m_revolutionPerSecond + m_rotationOffset), (float)Math.Cos(m_time * Math.PI * m_revolutionPerSecond + m_rotationOffset), 0f) * m_rotationRadius;
 
@@ -65,11 +65,11 @@ namespace GardaRix
             m_position = m_center + vec;
 
 
-            elapsedTimeInSec = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
+            elapsed = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
             if (((Game1)Game).speedUp)
-                elapsedTimeInSec *= 4;
-            m_rot.Y += elapsedTimeInSec*MathHelper.ToRadians(.01f);
-            m_rot.Z += elapsedTimeInSec*MathHelper.ToRadians(.02f);
+                elapsed *= 4;
+            m_rot.Y += elapsed*MathHelper.ToRadians(.01f);
+            m_rot.Z += elapsed*MathHelper.ToRadians(.02f);
 
             base.Update(gameTime);
         }

@@ -30,32 +30,32 @@ namespace GardaRix
 
         public override Vector3 GetForce(Vector3 otherpos)
         {
-            Vector3 tvector = m_position - otherpos;
-            if (tvector.Length() < m_radius * (3.0 / 4.0))
+            Vector3 direction = m_position - otherpos;
+            if (direction.Length() < m_radius * (3.0 / 4.0))
             {
-                tvector.Normalize();
-                tvector *= m_radius;
+                direction.Normalize();
+                direction *= m_radius;
                 return Vector3.Zero;
             }
-            float dslengthsq = tvector.LengthSquared() * tvector.Length();
-            tvector.Normalize();
-            return tvector * (1.0f / dslengthsq) * m_gravityConstant;
+            float distCubed = direction.LengthSquared() * direction.Length();
+            direction.Normalize();
+            return direction * (1.0f / distCubed) * m_gravityConstant;
         }
 
         public override Vector3 GetForceGrid(Vector3 otherpos)
         {
-            Vector3 tvector = Vector3.Zero;
-            Vector3 dist = m_position - otherpos;
-            if (dist.Length() < m_radius * (3.0 / 4.0))
+            Vector3 force = Vector3.Zero;
+            Vector3 direction = m_position - otherpos;
+            if (direction.Length() < m_radius * (3.0 / 4.0))
             {
-                dist.Normalize();
-                dist *= m_radius;
+                direction.Normalize();
+                direction *= m_radius;
                 return Vector3.Zero;
             }
-            float dslengthsq = dist.LengthSquared();
-            dist.Normalize();
-            tvector = dist * (1.0f / dslengthsq) * m_gravityConstant * Math.Abs(m_gravityConstant) / 100000.0f;
-            return tvector;
+            float distSquared = direction.LengthSquared();
+            direction.Normalize();
+            force = direction * (1.0f / distSquared) * m_gravityConstant * Math.Abs(m_gravityConstant) / 100000.0f;
+            return force;
         }
     }
 }

@@ -367,9 +367,9 @@ namespace GardaRix
                 return Vector3.Zero;
             }
             
-            float dist_squard = direction.Length();
+            float dist = direction.Length();
             direction.Normalize();
-            force = direction * (1 / dist_squard) * m_gravityConstant * Math.Abs(m_gravityConstant) / 100000;
+            force = direction * (1 / dist) * m_gravityConstant * Math.Abs(m_gravityConstant) / 100000;
 
             return force;
         }

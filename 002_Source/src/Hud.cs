@@ -228,11 +228,11 @@ namespace GardaRix
 
                     spriteBatch.Draw(AstroTexture, dest, null, Color.White, -((Game1)base.Game).m_playerShip.GetRotation().Z, new Vector2(32, 32), SpriteEffects.None, 0);
 
-                    SpriteFont TargetDIst = base.Game.Content.Load<SpriteFont>("EarsBoldITC");
-                    string DTar = string.Format("{0:F0}", length / 100) ?? "";
-                    Vector2 DTarLength = TargetDIst.MeasureString(DTar);
+                    SpriteFont distanceFont = base.Game.Content.Load<SpriteFont>("EarsBoldITC");
+                    string distanceText = string.Format("{0:F0}", length / 100) ?? "";
+                    Vector2 distanceSize = distanceFont.MeasureString(distanceText);
 
-                    spriteBatch.DrawString(TargetDIst, DTar, new Vector2(dest.X - DTarLength.X / 2, dest.Y + dest.Height), Color.White);
+                    spriteBatch.DrawString(distanceFont, distanceText, new Vector2(dest.X - distanceSize.X / 2, dest.Y + dest.Height), Color.White);
 
                     if (length > m_lost_in_space_dist)
                     {

@@ -304,16 +304,16 @@ namespace GardaRix
                 if (m_levelData.highScores[i].name.Equals("12345"))
                 {
                     string text = "";
-                    string text2 = m_nameInput.GetName();
-                    Vector2 not_minimum_size = font.MeasureString(text2);
-                    if (not_minimum_size.X > 450.0f)
+                    string name = m_nameInput.GetName();
+                    Vector2 size = font.MeasureString(name);
+                    if (size.X > 450.0f)
                     {
-                        for (int j = 0; j < text2.Length; j++)
+                        for (int j = 0; j < name.Length; j++)
                         {
-                            not_minimum_size = font.MeasureString(text + text2[j] + "");
-                            if (not_minimum_size.X < 450.0f)
+                            size = font.MeasureString(text + name[j] + "");
+                            if (size.X < 450.0f)
                             {
-                                text = text + text2[j];
+                                text = text + name[j];
                             }
                             else
                             {
@@ -323,24 +323,24 @@ namespace GardaRix
                         }
                     }
                     else
-                        text = text2;
+                        text = name;
 
                     spriteBatch.DrawString(font, text, new Vector2(0.25f * TitleSafe.Width, height * TitleSafe.Height), Color.Goldenrod);
                     m_did_not_make = false;
 
-                    not_minimum_size = font.MeasureString(m_levelData.highScores[i].score + "");
-                    spriteBatch.DrawString(font, m_levelData.highScores[i].score + "", new Vector2(0.75f * TitleSafe.Width - not_minimum_size.X, height * TitleSafe.Height), Color.Goldenrod);
+                    size = font.MeasureString(m_levelData.highScores[i].score + "");
+                    spriteBatch.DrawString(font, m_levelData.highScores[i].score + "", new Vector2(0.75f * TitleSafe.Width - size.X, height * TitleSafe.Height), Color.Goldenrod);
                 }
                 else
                 {
                     string text = "";
-                    Vector2 not_minimum_size = font.MeasureString(m_levelData.highScores[i].name);
-                    if (not_minimum_size.X > 450.0f)
+                    Vector2 size = font.MeasureString(m_levelData.highScores[i].name);
+                    if (size.X > 450.0f)
                     {
                         for (int j = 0; j < m_levelData.highScores[i].name.Length; j++)
                         {
-                            not_minimum_size = font.MeasureString(text + m_levelData.highScores[i].name[j] + "");
-                            if (not_minimum_size.X < 450.0f)
+                            size = font.MeasureString(text + m_levelData.highScores[i].name[j] + "");
+                            if (size.X < 450.0f)
                             {
                                 text = text + m_levelData.highScores[i].name[j];
                             }
@@ -356,8 +356,8 @@ namespace GardaRix
 
                     spriteBatch.DrawString(font, text, new Vector2(0.25f * TitleSafe.Width, height * TitleSafe.Height), Color.White);
 
-                    not_minimum_size = font.MeasureString(m_levelData.highScores[i].score + "");
-                    spriteBatch.DrawString(font, m_levelData.highScores[i].score + "", new Vector2(0.75f * TitleSafe.Width - not_minimum_size.X, height * TitleSafe.Height), Color.White);
+                    size = font.MeasureString(m_levelData.highScores[i].score + "");
+                    spriteBatch.DrawString(font, m_levelData.highScores[i].score + "", new Vector2(0.75f * TitleSafe.Width - size.X, height * TitleSafe.Height), Color.White);
                 }
                 height += BAR_HEIGHT_STEP;
             }

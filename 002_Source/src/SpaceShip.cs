@@ -178,8 +178,8 @@ namespace GardaRix
             SetupData();
 
             //set a random start position for the star spawn when we play
-            System.Random number = new System.Random();
-            m_shootTimer =(float)(MINSHOOTTIME + number.NextDouble() * MAXSHOOTTIME);
+            System.Random random = new System.Random();
+            m_shootTimer =(float)(MINSHOOTTIME + random.NextDouble() * MAXSHOOTTIME);
 
 
         }
@@ -263,16 +263,16 @@ namespace GardaRix
             if (m_shootTimer < 0)
             {
                 // start a new shooting star
-                System.Random number = new System.Random();
-                ShootingStarData submission = new ShootingStarData();
-                m_shootTimer = (float)(MINSHOOTTIME + number.NextDouble() * MAXSHOOTTIME);
-                submission.m_shootLifeTimer = (float)(MINSHOOTLIFETIME + number.NextDouble() * (MAXSHOOTLIFETIME - MINSHOOTLIFETIME));
-                submission.m_shootStarvel = (new Vector3((float)(number.NextDouble() - 0.5) * 2, (float)(number.NextDouble() - 0.5) * 2, 0));
-                submission.m_shootStarvel.Normalize();
-                submission.m_shootStarpos= new Vector3((float)((number.NextDouble()-0.5)*2) * ((Game1)this.Game).m_hud.ScreenWidth, (float)((number.NextDouble()-0.5)*2) * ((Game1)this.Game).m_hud.ScreenHeight, 0);
-                submission.m_shootStarvel *= (float)(MINSHOOTSPEED + number.NextDouble() * (MAXSHOOTSPEED - MINSHOOTSPEED));
-                submission.m_shootStarName = "ShootingStar" +( number.Next(3) + 1);
-                m_shootingStars.Add(submission);
+                System.Random random = new System.Random();
+                ShootingStarData star = new ShootingStarData();
+                m_shootTimer = (float)(MINSHOOTTIME + random.NextDouble() * MAXSHOOTTIME);
+                star.m_shootLifeTimer = (float)(MINSHOOTLIFETIME + random.NextDouble() * (MAXSHOOTLIFETIME - MINSHOOTLIFETIME));
+                star.m_shootStarvel = (new Vector3((float)(random.NextDouble() - 0.5) * 2, (float)(random.NextDouble() - 0.5) * 2, 0));
+                star.m_shootStarvel.Normalize();
+                star.m_shootStarpos= new Vector3((float)((random.NextDouble()-0.5)*2) * ((Game1)this.Game).m_hud.ScreenWidth, (float)((random.NextDouble()-0.5)*2) * ((Game1)this.Game).m_hud.ScreenHeight, 0);
+                star.m_shootStarvel *= (float)(MINSHOOTSPEED + random.NextDouble() * (MAXSHOOTSPEED - MINSHOOTSPEED));
+                star.m_shootStarName = "ShootingStar" +( random.Next(3) + 1);
+                m_shootingStars.Add(star);
             }
             #endregion
 
@@ -376,7 +376,7 @@ namespace GardaRix
             }
             else if (m_finished == true)
             {
-                float temp = m_finnishTimer;
+                float previousTimer = m_finnishTimer;
                 m_finnishTimer -= (float)gameTime.ElapsedGameTime.TotalSeconds;
                 float timer = m_finnishTimer / FINNISHTIME;
 
@@ -390,7 +390,7 @@ namespace GardaRix
                 m_position += (m_Wormhole.GetPosition() - m_position) / 10;
                 m_rot.Z -= (float)(gameTime.ElapsedGameTime.TotalSeconds * 10);
 
-                if (m_finnishTimer <= 0 && temp > 0)
+                if (m_finnishTimer <= 0 && previousTimer > 0)
                 {
                     ((Game1)Game).ToEndLevel();
                 }
@@ -402,16 +402,16 @@ namespace GardaRix
 
             if (m_pe != null)
             {
-                Vector3 temp = Vector3.Transform(new Vector3(0, 1.0f, 0), Matrix.CreateRotationZ(m_rot.Z));
+                Vector3 direction = Vector3.Transform(new Vector3(0, 1.0f, 0), Matrix.CreateRotationZ(m_rot.Z));
 
-                temp.Normalize();
+                direction.Normalize();
 
                 Vector3 vel = m_vel;
                 vel.Normalize();
 
                 if (m_launched == true)
                 {
-                    m_pe.SetPos(m_position + -temp * 25.0f);
+                    m_pe.SetPos(m_position + -direction * 25.0f);
                 }
 
             }
@@ -432,17 +432,17 @@ namespace GardaRix
 
             }
 
-            List<Planet> temp = ((Game1)Game).GetPlanetList();
+            List<Planet> planets = ((Game1)Game).GetPlanetList();
 
             //cooling
             m_currentHeat -= (float)(m_cooling * gameTime.ElapsedGameTime.TotalSeconds);
             if (m_currentHeat < 0)
                 m_currentHeat = 0;
 
-            for (int i = 0; i < temp.Count; i++)
+            for (int i = 0; i < planets.Count; i++)
             {
 
-                Vector3 f = temp[i].GetForce(m_position);
+                Vector3 f = planets[i].GetForce(m_position);
 
                 m_vel += f * (float)gameTime.ElapsedGameTime.TotalSeconds;
                 
@@ -450,7 +450,7 @@ namespace GardaRix
                 m_totalForces += f.Length() * (float)gameTime.ElapsedGameTime.TotalSeconds;
 
 
-                m_currentHeat += temp[i].GetHeat(m_position);
+                m_currentHeat += planets[i].GetHeat(m_position);
             }
 
 
@@ -580,20 +580,20 @@ namespace GardaRix
                             m_perfect_launch = false;
 
                             //create the direction vector for the rocket
-                            Vector3 temp = Vector3.Transform(new Vector3(0, 1.0f, 0), Matrix.CreateRotationZ(m_rot.Z));
+                            Vector3 direction = Vector3.Transform(new Vector3(0, 1.0f, 0), Matrix.CreateRotationZ(m_rot.Z));
 
-                            temp.Normalize();
+                            direction.Normalize();
                             m_pe = ((Game1)Game).m_particleSystem.AddEmitter("Boost");
-                            m_pe.SetPos(m_position + -temp * 30.0f);
+                            m_pe.SetPos(m_position + -direction * 30.0f);
 
 
                             if(kbState.IsKeyDown(Keys.Space) == true || gpState.Buttons.A == ButtonState.Pressed)
                             {
                                 m_Fuel -= m_BurnRate * (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-                                m_vel += temp * m_thrustacc * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                                m_vel += direction * m_thrustacc * (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-                                m_pe.VelocityScale = 7.5f * Math.Abs(Vector3.Dot(temp, m_vel) / 2 - 1.5f);
+                                m_pe.VelocityScale = 7.5f * Math.Abs(Vector3.Dot(direction, m_vel) / 2 - 1.5f);
 
                                 m_pe.EmitterRotation = new Vector3(0, 0, m_rot.Z + MathHelper.Pi);
 
@@ -605,8 +605,8 @@ namespace GardaRix
                             {
                                 m_Fuel -= m_BurnRate * (float)gameTime.ElapsedGameTime.TotalSeconds * gpState.Triggers.Right;
 
-                                m_vel += temp * m_thrustacc * (float)gameTime.ElapsedGameTime.TotalSeconds * gpState.Triggers.Right;
-                                m_pe.VelocityScale = (gpState.Triggers.Right + 0.5f) * 5.0f * Math.Abs(Vector3.Dot(temp, m_vel) / 2 - 1.5f);
+                                m_vel += direction * m_thrustacc * (float)gameTime.ElapsedGameTime.TotalSeconds * gpState.Triggers.Right;
+                                m_pe.VelocityScale = (gpState.Triggers.Right + 0.5f) * 5.0f * Math.Abs(Vector3.Dot(direction, m_vel) / 2 - 1.5f);
                                 m_pe.EmitterRotation = new Vector3(0, 0, m_rot.Z + MathHelper.Pi);
                                 m_engineSound.SetVariable("Pitch", 100.0f * gpState.Triggers.Right);
                             }
@@ -653,15 +653,15 @@ namespace GardaRix
 
 
                                 // visual effect
-                                Vector3 temp3 = Vector3.Transform(new Vector3(0, 1.0f, 0), Matrix.CreateRotationZ(m_rot.Z));
+                                Vector3 direction = Vector3.Transform(new Vector3(0, 1.0f, 0), Matrix.CreateRotationZ(m_rot.Z));
 
-                                temp3.Normalize();
+                                direction.Normalize();
 
                                 Matrix trans = Matrix.CreateTranslation(m_position - m_startingPlanet.GetPosition()) * Matrix.CreateRotationZ(m_rot.Z) * Matrix.CreateTranslation(m_startingPlanet.GetPosition() - m_position) * Matrix.CreateTranslation(m_position);
 
                                 m_pe = ((Game1)Game).m_particleSystem.AddEmitter("Ignition");
-                                m_pe.SetPos(trans.Translation + -temp3 * 45.0f);
-                                m_pe.SetVelocity(-temp3 * 100);
+                                m_pe.SetPos(trans.Translation + -direction * 45.0f);
+                                m_pe.SetVelocity(-direction * 100);
                             }
                         }
                     }
@@ -695,15 +695,15 @@ namespace GardaRix
                 m_position = transform.Translation;
 
 
-                Vector3 temp = Vector3.Transform(new Vector3(0, 1.0f, 0), Matrix.CreateRotationZ(m_rot.Z));
+                Vector3 direction = Vector3.Transform(new Vector3(0, 1.0f, 0), Matrix.CreateRotationZ(m_rot.Z));
 
-                temp.Normalize();
+                direction.Normalize();
 
                 m_pe = ((Game1)Game).m_particleSystem.AddEmitter("BlastOff");
 
                 ((Game1)Game).soundBank.PlayCue("Explosion");
 
-                m_pe.SetPos(m_position + -temp * 45.0f);
+                m_pe.SetPos(m_position + -direction * 45.0f);
 
             }
         }
@@ -845,23 +845,23 @@ namespace GardaRix
                     CollisionResponce(m_Wormhole);
                 }
 
-                List<Planet> temp = ((Game1)Game).GetPlanetList();
+                List<Planet> planets = ((Game1)Game).GetPlanetList();
 
-                for (int i = 0; i < temp.Count; i++)
+                for (int i = 0; i < planets.Count; i++)
                 {
-                    if (Collide(temp[i]))
+                    if (Collide(planets[i]))
                     {
-                        CollisionResponce(temp[i]);
+                        CollisionResponce(planets[i]);
                     }
                 }
-                List<Astronaught> temp2 = ((Game1)Game).GetAstronaughtList();
+                List<Astronaught> astronaughts = ((Game1)Game).GetAstronaughtList();
 
-                for (int i = 0; i < temp2.Count; i++)
+                for (int i = 0; i < astronaughts.Count; i++)
                 {
-                    if (temp2[i].Visible == true && Collide(temp2[i]))
+                    if (astronaughts[i].Visible == true && Collide(astronaughts[i]))
                     {
-                        CollisionResponce(temp2[i]);
-                        temp2[i].CollisionResponce(this);
+                        CollisionResponce(astronaughts[i]);
+                        astronaughts[i].CollisionResponce(this);
                     }
 
                 }

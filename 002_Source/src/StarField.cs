@@ -188,25 +188,25 @@ namespace GardaRix
                 nebulas[ i ] = Game.Content.Load<Model>("Models\\" + "nebula" + (rand.Next(2) + 1).ToString());
                 nebulasScale[ i ] = 1;
                 //nebula models are so big they need to be far away from each other
-                bool stuff = false;
+                bool farEnough = false;
                 if (i == 0)
                 {
-                    stuff = true;
+                    farEnough = true;
                     nebulasPos[ i ] = new Vector3((float)((rand.NextDouble() - 0.5) * 2.0) * ((Game1)Game).m_hud.ScreenWidth * ((Game1)Game).WorldScale
                     , (float)((rand.NextDouble() - 0.5) * 2.0) * ((Game1)Game).m_hud.ScreenHeight * ((Game1)Game).WorldScale, 0);
                 }
 
 
-                while (!stuff)
+                while (!farEnough)
                 {
-                    stuff = true;
+                    farEnough = true;
                     nebulasPos[ i ] = new Vector3((float)((rand.NextDouble() - 0.5) * 2.0) * ((Game1)Game).m_hud.ScreenWidth * ((Game1)Game).WorldScale,
                      (float)((rand.NextDouble() - 0.5) * 2.0) * ((Game1)Game).m_hud.ScreenHeight * ((Game1)Game).WorldScale, 0);
 
 
                     for (int j = 0; j < i; j++)
                     {
-                        stuff &= (nebulasPos[ i ] - nebulasPos[ j ]).Length() > 1500.0f;
+                        farEnough &= (nebulasPos[ i ] - nebulasPos[ j ]).Length() > 1500.0f;
 
                     }
                 }

@@ -146,10 +146,10 @@ namespace GardaRix
                 alpha = 0;
             }
 
-            SpriteFont FontChild = base.Game.Content.Load<SpriteFont>("EarsBoldITCBig");
+            SpriteFont font = base.Game.Content.Load<SpriteFont>("EarsBoldITCBig");
 
-            Vector2 nameSize = FontChild.MeasureString(((Game1)Game).m_currentLevelNameMenu);
-            spriteBatch.DrawString(FontChild, ((Game1)Game).m_currentLevelNameMenu, new Vector2(TitleSafe.Left + TitleSafe.Width * 0.5f - nameSize.X / 2, TitleSafe.Top + TitleSafe.Height * 0.5f), Color.White * alpha, 0f, new Vector2(0f), 1f, SpriteEffects.None, 0f);
+            Vector2 nameSize = font.MeasureString(((Game1)Game).m_currentLevelNameMenu);
+            spriteBatch.DrawString(font, ((Game1)Game).m_currentLevelNameMenu, new Vector2(TitleSafe.Left + TitleSafe.Width * 0.5f - nameSize.X / 2, TitleSafe.Top + TitleSafe.Height * 0.5f), Color.White * alpha, 0f, new Vector2(0f), 1f, SpriteEffects.None, 0f);
 
             spriteBatch.End();
             DrawUtils.CopyRenderState(device.RenderState, state);

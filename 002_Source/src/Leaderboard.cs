@@ -47,9 +47,7 @@ namespace GardaRix
 
         protected string GetLocalFileName()
         {
-            string path = "";
-            path = Path.Combine(((Game1)Game).Content.RootDirectory, "HighScore.xml");
-            return path;
+            return Path.Combine(((Game1)Game).Content.RootDirectory, "HighScore.xml");
         }
 
         public override void Initialize()
@@ -606,7 +604,6 @@ namespace GardaRix
 
         protected void SaveHighScores(LevelRecord scores, string filename)
         {
-            string SERVER_SCORE = filename;
             if (!File.Exists(filename))
             {
                 File.Copy(SERVER_SCORE_LIST_PATH_LOCAL, filename);
@@ -660,7 +657,7 @@ namespace GardaRix
                     scores.Save(node);
                     try
                     {
-                        doc.Save(SERVER_SCORE);
+                        doc.Save(filename);
                     }
                     catch
                     {
@@ -681,7 +678,7 @@ namespace GardaRix
 
             try
             {
-                doc.Save(SERVER_SCORE);
+                doc.Save(filename);
             }
             catch
             {

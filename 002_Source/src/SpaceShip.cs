@@ -383,8 +383,7 @@ namespace GardaRix
                 if (timer < 0)
                     timer = 0;
 
-                Vector3 temp2 = new Vector3(timer, timer, timer);
-                m_scale = temp2;
+                m_scale = new Vector3(timer, timer, timer);
 
 
                 m_position += (m_Wormhole.GetPosition() - m_position) / 10;

@@ -19,8 +19,8 @@ namespace GardaRix
         Texture2D PowerTexture;
         Texture2D PowerBarTexture;
         Texture2D Astro2Texture;
-        Texture2D AstroTexture;
-        Texture2D AstroBGTexture;
+        Texture2D RocketTexture;
+        Texture2D PointerTexture;
         Rectangle TitleSafe;
         SpriteBatch spriteBatch;
 
@@ -96,8 +96,8 @@ namespace GardaRix
             PowerBarTexture = Game.Content.Load<Texture2D>(@"textures\Power_bar");
             PreviousLaunchTexture = Game.Content.Load<Texture2D>(@"textures\previous_launch");
             Astro2Texture = Game.Content.Load<Texture2D>(@"textures\Astro");
-            AstroTexture = Game.Content.Load<Texture2D>(@"textures\HUD_Rocket");
-            AstroBGTexture = Game.Content.Load<Texture2D>(@"textures\HUD_Pointer");
+            RocketTexture = Game.Content.Load<Texture2D>(@"textures\HUD_Rocket");
+            PointerTexture = Game.Content.Load<Texture2D>(@"textures\HUD_Pointer");
             TitleSafe = ((Game1)base.Game).GetTitleSafeArea(1.0f);
         }
 
@@ -222,11 +222,11 @@ namespace GardaRix
 
                     direction.Normalize();
                     dest = new Rectangle((int)(TitleSafe.Width * x), (int)(TitleSafe.Height * y), (int)(TitleSafe.Width * 0.08), (int)(TitleSafe.Width * 0.08));
-                    spriteBatch.Draw(AstroBGTexture, dest, null, Color.White, (float)(Math.Sign(direction.Y) * Math.Asin(direction.X) + (Math.Sign(direction.Y) > 0 ? 0 : Math.PI)), new Vector2(64, 64), SpriteEffects.None, 0);
+                    spriteBatch.Draw(PointerTexture, dest, null, Color.White, (float)(Math.Sign(direction.Y) * Math.Asin(direction.X) + (Math.Sign(direction.Y) > 0 ? 0 : Math.PI)), new Vector2(64, 64), SpriteEffects.None, 0);
 
                     dest = new Rectangle((int)(TitleSafe.Width * (x + 0.002)), (int)(TitleSafe.Height * (y + 0.002)), (int)(TitleSafe.Width * 0.04), (int)(TitleSafe.Width * 0.04));
 
-                    spriteBatch.Draw(AstroTexture, dest, null, Color.White, -((Game1)base.Game).m_playerShip.GetRotation().Z, new Vector2(32, 32), SpriteEffects.None, 0);
+                    spriteBatch.Draw(RocketTexture, dest, null, Color.White, -((Game1)base.Game).m_playerShip.GetRotation().Z, new Vector2(32, 32), SpriteEffects.None, 0);
 
                     SpriteFont distanceFont = base.Game.Content.Load<SpriteFont>("EarsBoldITC");
                     string distanceText = string.Format("{0:F0}", length / 100) ?? "";

@@ -27,7 +27,7 @@ namespace GardaRix
         protected float m_rotationOffset;
         protected float m_pulseOffset;
         protected float m_pulseWaveOffset;
-        protected float m_coneAngle = 0.9f;
+        protected float m_coneCosine = 0.9f;
 
         protected enum PulseType
         {
@@ -119,7 +119,7 @@ namespace GardaRix
             }
             m_pulsePerSecond = data.pulsePerSec;
             m_pushForce = data.pushForce;
-            m_coneAngle = (float)Math.Cos(data.coneAngle / 2 * Math.PI / 180);
+            m_coneCosine = (float)Math.Cos(data.coneAngle / 2 * Math.PI / 180);
 
             m_turnPerSecond = data.turnPerSec + (float)(((Game1)Game).random.NextDouble() - .5) * data.turnPerSec;
             m_turnOffset = data.turnOffset;

@@ -55,17 +55,17 @@ namespace GardaRix
         {
             Vector3 Force = Vector3.Zero;
 
-            Vector3 facingForce = new Vector3(0f, 1f, 0f);
+            Vector3 facing = new Vector3(0f, 1f, 0f);
 
-            Matrix RotMat = Matrix.CreateTranslation(facingForce) * Matrix.CreateRotationZ(m_rot.Y);
-            facingForce = RotMat.Translation;
-            facingForce.Normalize();
+            Matrix RotMat = Matrix.CreateTranslation(facing) * Matrix.CreateRotationZ(m_rot.Y);
+            facing = RotMat.Translation;
+            facing.Normalize();
 
             Vector3 diff = m_position - otherpos;
             float diffSquared = diff.LengthSquared();
             diff.Normalize();
 
-            if (Math.Abs(Vector3.Dot(facingForce, diff)) > m_coneAngle)
+            if (Math.Abs(Vector3.Dot(facing, diff)) > m_coneCosine)
             {
                 Force = (diff * 1 / (diffSquared)) * m_pushForce;
                 Force *= -1;
@@ -81,17 +81,17 @@ namespace GardaRix
         {
             Vector3 Force = Vector3.Zero;
 
-            Vector3 facingForce = new Vector3(0f, 1f, 0f);
+            Vector3 facing = new Vector3(0f, 1f, 0f);
 
-            Matrix RotMat = Matrix.CreateTranslation(facingForce) * Matrix.CreateRotationZ(m_rot.Y);
-            facingForce = RotMat.Translation;
-            facingForce.Normalize();
+            Matrix RotMat = Matrix.CreateTranslation(facing) * Matrix.CreateRotationZ(m_rot.Y);
+            facing = RotMat.Translation;
+            facing.Normalize();
 
             Vector3 diff = m_position - otherpos;
             float diffLength = diff.Length();
             diff.Normalize();
 
-            if (Math.Abs(Vector3.Dot(facingForce, diff)) > m_coneAngle)
+            if (Math.Abs(Vector3.Dot(facing, diff)) > m_coneCosine)
             {
                 Force = (diff * 1/(diffLength)) * m_pushForce * Math.Abs(m_pushForce) / 100000f;
                 Force *= -1;

@@ -336,9 +336,9 @@ namespace GardaRix
                 return Vector3.Zero;
             }
 
-            float dist_squard = direction.LengthSquared();
+            float dist_squared = direction.LengthSquared();
             direction.Normalize();
-            force = direction * (1/dist_squard) * m_gravityConstant;
+            force = direction * (1/dist_squared) * m_gravityConstant;
 
             return force;
         }
@@ -348,8 +348,8 @@ namespace GardaRix
             if (m_isStar)
             {
                 Vector3 direction = m_position - otherpos;
-                float dist_squard = direction.LengthSquared();
-                return (1 / dist_squard) * m_heatConstant;
+                float dist_squared = direction.LengthSquared();
+                return (1 / dist_squared) * m_heatConstant;
             }
 
             return 0;

@@ -77,7 +77,7 @@ namespace GardaRix
                 return Vector3.Zero;
             }
 
-            float dist_squard = direction.LengthSquared();
+            float dist_squared = direction.LengthSquared();
             direction.Normalize();
 
             float multiplier = 1;
@@ -102,7 +102,7 @@ namespace GardaRix
                         break;
                 }
             }
-            return direction * (1 / dist_squard) * m_gravityConstant * multiplier;
+            return direction * (1 / dist_squared) * m_gravityConstant * multiplier;
         }
 
         public override Vector3 GetForceGrid(Vector3 otherpos)
